@@ -15,7 +15,7 @@ using System.Windows.Forms;
 
 namespace AllaVia.Utils
 {
-  class Common
+  partial class Common
   {
     /// <summary>
     /// An empty target picks from the sixteen self-directed lines, and any other target picks from

@@ -39,7 +39,7 @@ namespace AllaVia.Utils
       }
     }
 
-    public static string[] ReadFile(FileType type, string file, string default_text)
+    public static List<string> ReadFile(FileType type, string file, string default_text = "")
     {
       string ftype = GetFileType(type);
       string loc = GetDataFolder() + file + ftype;
@@ -47,7 +47,7 @@ namespace AllaVia.Utils
       {
         if(Program.IsDebug)
           Msg("Finished reading " + file + ftype);
-        return File.ReadAllLines(GetDataFolder() + file + ftype);
+        return new List<string>(File.ReadAllLines(GetDataFolder() + file + ftype));
       }
       catch
       {
@@ -63,12 +63,12 @@ namespace AllaVia.Utils
         }
         try
         {
-          return File.ReadAllLines(GetDataFolder() + file + ftype);
+          return new List<string>(File.ReadAllLines(GetDataFolder() + file + ftype));
         }
         catch
         { }
       }
-      return new string[0];
+      return new List<string>();
     }
 
     public static bool WriteFile(FileType type, string file, IEnumerable<string> contents)

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using static AllaVia.Utils.FileSystem;
 
-namespace AllaVia.Services.Chat
+namespace AllaVia.Utils
 {
-    class Common
+    partial class Common
     {
         public static List<string> WatchersList = new List<string>();
         public static List<string> Blacklist = new List<string>();

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using AllaVia.Utils;
-using static AllaVia.Services.WebService.WebServer;
+using static AllaVia.Services.WebServer;
 using System.Net;
 
 namespace AllaVia.Services.WebService

@@ -6,9 +6,8 @@ using System.Timers;
 using AllaVia.Services.Chat;
 using AllaVia.Singleton;
 using AllaVia.UI;
-using AllaVia.UI.Pages.Settings;
 using AllaVia.Utils;
-using static AllaVia.Services.WebService.WebServer;
+using static AllaVia.Services.WebServer;
 
 namespace AllaVia.Services.WebService
 {

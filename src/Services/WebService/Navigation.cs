@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using static AllaVia.Services.WebService.WebServer;
+using AllaVia.Utils;
+using static AllaVia.Services.WebServer;
 
 namespace AllaVia.Services.WebService
 {

@@ -6,9 +6,8 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using AllaVia.Services.Chat;
-using AllaVia.UI.Pages.Settings;
 using AllaVia.Utils;
-using static AllaVia.Services.WebService.WebServer;
+using static AllaVia.Services.WebServer;
 
 namespace AllaVia.Services.WebService
 {

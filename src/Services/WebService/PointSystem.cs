@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using AllaVia.Managers;
 using AllaVia.Utils;
 using AllaVia.Services.Chat;
 using AllaVia.Services.Chat.Commands.PointSystem;
@@ -160,7 +159,7 @@ namespace AllaVia.Services.WebService
                     WebServer.GetPostInformation(post_array, "id", out string result);
                     var varresult = int.Parse(result);
 
-                    RaidSystem.BossType boss = Boss.UpdateBoss(varresult);
+                    Chat.Commands.PointSystem.RaidSystem.BossType boss = Boss.UpdateBoss(varresult);
 
                     if (WebServer.GrabPostInformation(post_array, "name", out result))
                     {

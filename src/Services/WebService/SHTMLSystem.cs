@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using AllaVia.Managers;
 using AllaVia.Services.Chat;
 
 namespace AllaVia.Services.WebService

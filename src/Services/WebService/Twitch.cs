@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using AllaVia.Utils;
-using static AllaVia.Services.WebService.WebServer;
+using static AllaVia.Services.WebServer;
 
 namespace AllaVia.Services.WebService
 {

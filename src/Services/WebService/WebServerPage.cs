@@ -71,7 +71,7 @@ namespace AllaVia.Services.WebService
         /// </summary>
         /// <param name="half">a half sided div</param>
         /// <returns>returns the div key</returns>
-        public static string DivStart(bool half)
+        public static string DivStart(bool half = false)
         {
             if(!half)
                return "<div>";

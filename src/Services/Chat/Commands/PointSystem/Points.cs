@@ -34,7 +34,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         /// <summary>
         /// Adds or subtracts with no bounds, so callers check the balance before subtracting.
         /// </summary>
-        public void UpdatePoints(int points, bool increase)
+        public void UpdatePoints(int points, bool increase = true)
         {
             if (increase == true)
             {
