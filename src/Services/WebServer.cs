@@ -89,9 +89,16 @@ namespace AllaVia.Services
 
         public static async Task<IPAddress> GetExternalIpAddress()
         {
-            bool parsed = IPAddress.TryParse((await new HttpClient().GetStringAsync("http://icanhazip.com")).Replace("\\r\\n", "").Replace("\\n", "").Trim(), out IPAddress address);
+            try
+            {
+                bool parsed = IPAddress.TryParse((await new HttpClient().GetStringAsync("http://icanhazip.com")).Replace("\\r\\n", "").Replace("\\n", "").Trim(), out IPAddress address);
 
-            return (parsed) ? address : null;
+                return (parsed) ? address : null;
+            }
+            catch
+            {
+                return null;
+            }
         }
 
         #region Load/Save Users
@@ -651,7 +658,7 @@ namespace AllaVia.Services
             {
                 using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP))
                 {
-                    socket.Connect("8.8.8.8", 65530);
+                    socket.Connect(Config.Read("8.8.8.8", "LocalIPProbeAddress", "WebServer"), 65530);
                     IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
                     localIP = endPoint.Address.ToString();
                 }
