@@ -227,6 +227,7 @@ namespace AllaVia.Services.Chat
 
                     }
                 }
+                Thread.Sleep(500);
             }
         }
         #endregion

@@ -633,9 +633,9 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                         {
 
                         }
-                        Thread.Sleep(500);
                     }
                 }
+                Thread.Sleep(500);
             }
         }
 
@@ -661,9 +661,8 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                             duelThread.Start();
                         }
                     }
-
-                    Thread.Sleep(800);
                 }
+                Thread.Sleep(800);
             }
         }
 
