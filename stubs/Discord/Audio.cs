@@ -32,7 +32,6 @@ namespace Discord.Audio
         public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
         public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
         public override void SetLength(long value) { throw new NotSupportedException(); }
-        public virtual void Clear() { }
     }
 
     internal class FileAudioClient : IAudioClient

@@ -19,7 +19,7 @@ namespace Discord.Commands
 {
     public enum RunMode { Default, Sync, Async }
 
-    public enum CommandError { UnknownCommand, ParseFailed, BadArgCount, ObjectNotFound, MultipleMatches, UnmetPrecondition, Exception, Unsuccessful }
+    public enum CommandError { UnknownCommand, ParseFailed, BadArgCount, Exception }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
     public class CommandAttribute : Attribute
@@ -68,7 +68,6 @@ namespace Discord.Commands
         public ISocketMessageChannel Channel { get; }
         public SocketUser User { get; }
         public SocketUserMessage Message { get; }
-        public bool IsPrivate => Guild == null;
 
         IGuild ICommandContext.Guild => Guild;
         IMessageChannel ICommandContext.Channel => Channel;
