@@ -6,6 +6,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using AllaVia.Services;
 using AllaVia.Singleton;
@@ -42,13 +43,25 @@ namespace AllaVia
 
             MainForm form = new MainForm();
             UIMainForm.GetSingleton().SetMainForm(form);
-            form.StartThread(MainForm.ThreadType.WebServer);
-
-            if (new[] { "BotUsername", "BotAuth", "AutoConnect", "ClientId", "AccessToken" }.All(key => Config.Read("", key, "TwitchAPI") != ""))
-                form.StartThread(MainForm.ThreadType.Twitch);
-            if (Config.Read("", "Token", "Discord") != "" && Config.Read((ulong)0, "ServerID", "Discord") != 0)
-                form.StartThread(MainForm.ThreadType.Discord);
+            // Off the window's thread: the web server waits on asynchronous work while it starts.
+            Task.Run(() => StartServices(form));
             return form;
+        }
+
+        static void StartServices(MainForm form)
+        {
+            try
+            {
+                form.StartThread(MainForm.ThreadType.WebServer);
+                if (new[] { "BotUsername", "BotAuth", "AutoConnect", "ClientId", "AccessToken" }.All(key => Config.Read("", key, "TwitchAPI") != ""))
+                    form.StartThread(MainForm.ThreadType.Twitch);
+                if (Config.Read("", "Token", "Discord") != "" && Config.Read((ulong)0, "ServerID", "Discord") != 0)
+                    form.StartThread(MainForm.ThreadType.Discord);
+            }
+            catch (Exception ex)
+            {
+                Error(ex.Message);
+            }
         }
 
         public static void PrintToConsole(bool error, string message)
