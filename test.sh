@@ -15,14 +15,22 @@ if [ -n "$need" ]; then
 fi
 dotnet build tests/AllaVia.Tests.csproj -nologo -v q
 for out in bin tests/bin; do gcc -shared -fPIC -o $out/libwinmm.so stubs/winmm/winmm.c; done
-runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
-set +e
-MONO_IOMAP=all xvfb-run -a mono "$runner" tests/bin/AllaVia.Tests.dll -noshadow -xml tests/bin/results.xml "$@"
-rc=$?
-set -e
+# The runner sits beside the tests, so that the program finds its files relative to its own folder.
+cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* tests/bin/
+rm -f tests/bin/results.xml
+display=:$((90 + RANDOM % 100))
+Xvfb $display -screen 0 1280x1024x24 -nolisten tcp >/dev/null 2>&1 &
+xvfb=$!
+DISPLAY=$display MONO_IOMAP=all mono tests/bin/xunit.console.exe tests/bin/AllaVia.Tests.dll -appdomains denied -noshadow -xml tests/bin/results.xml "$@" &
+runner=$!
+# The program's own threads outlive the tests: the run is over once the runner has written its results.
+while kill -0 $runner 2>/dev/null && [ ! -s tests/bin/results.xml ]; do sleep 1; done
+sleep 1
+kill $runner $xvfb 2>/dev/null || true
 python3 - <<'PY'
-import xml.etree.ElementTree as ET
+import sys, xml.etree.ElementTree as ET
 a = ET.parse('tests/bin/results.xml').getroot().find('assembly')
-print(f"{a.get('passed')} passed, {int(a.get('failed')) + int(a.get('errors', 0))} failed, {a.get('skipped')} skipped")
+failed = int(a.get('failed')) + int(a.get('errors', 0))
+print(f"{a.get('passed')} passed, {failed} failed, {a.get('skipped')} skipped")
+sys.exit(1 if failed else 0)
 PY
-exit $rc

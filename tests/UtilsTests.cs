@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using AllaVia.Utils;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace AllaVia.Tests
 {
     public class UtilsTests
