@@ -155,7 +155,7 @@ namespace AllaVia.Services {
         /// assembly afterwards, with no service provider.
         /// </summary>
         public async Task MainAsync() {
-            string token = Config.Read("Token", "Discord");
+            string token = Config.Read("", "Token", "Discord");
 
             if (token.Equals("")) {
                 Program.PrintToConsole(false, "[Discord] Failed to connect to Discord, Token is empty.");
