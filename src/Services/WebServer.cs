@@ -1055,6 +1055,8 @@ namespace AllaVia.Services
 
         public static void FixOutputStrings(ref string output)
         {
+            // A "+" is a space; the decoded %2B below must stay a "+"
+            Common.ReplaceString(ref output, "+", " ");
             Common.ReplaceString(ref output, "%0A", "\n");
             Common.ReplaceString(ref output, "%0D", "\r");
             Common.ReplaceString(ref output, "%3B", ";");
@@ -1076,7 +1078,6 @@ namespace AllaVia.Services
             Common.ReplaceString(ref output, "%3F", "?");
             Common.ReplaceString(ref output, "%28", "(");
             Common.ReplaceString(ref output, "%29", ")");
-            Common.ReplaceString(ref output, "+", " ");
             Common.ReplaceString(ref output, "%F0%9F%8C%B8", "&#x1F338;");
         }
         #region Error Handling
@@ -1343,6 +1344,12 @@ namespace AllaVia.Services
             return token;
         }
 
+        // Mono's HttpListener sends only the last cookie of the response's Cookies, so each one goes out as a header of its own
+        private static void AppendCookie(HttpListenerResponse resp, Cookie cookie)
+        {
+            resp.Headers.Add("Set-Cookie", $"{cookie.Name}={cookie.Value}; Expires={cookie.Expires.ToUniversalTime():R}; Path=/" + (cookie.HttpOnly ? "; HttpOnly" : ""));
+        }
+
         private static void RemoveSessionToken(string username)
         {
             lock (m_SessionTokens)
@@ -1469,12 +1476,12 @@ namespace AllaVia.Services
 
                                 Cookie cookie = new Cookie("userdata", login_username);
                                 cookie.Expires = DateTime.Now.AddHours(1);
-                                resp.AppendCookie(cookie);
+                                AppendCookie(resp, cookie);
 
                                 Cookie sessionCookie = new Cookie("usersession", CreateSessionToken(login_username));
                                 sessionCookie.Expires = DateTime.Now.AddHours(1);
                                 sessionCookie.HttpOnly = true;
-                                resp.AppendCookie(sessionCookie);
+                                AppendCookie(resp, sessionCookie);
 
                                 WebServer.GetPostInformation(sep, "redirect", out c_login_username);
                                 string redirectto = c_login_username;

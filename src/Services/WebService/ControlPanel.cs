@@ -670,8 +670,8 @@ namespace AllaVia.Services.WebService
 
             string HTMLString = TwitchBot.IsStreaming ? @"<span style=""color:#00af0d"">Online</span>" : @"<span style=""color:#af0000"">Offline</span>";
             Common.ReplaceString(ref utfString, "%stream_status%", HTMLString);
-            Common.ReplaceString(ref utfString, "%stream_title%", Program.Bot.TitleText);
-            Common.ReplaceString(ref utfString, "%stream_game%", Program.Bot.CategoryText);
+            Common.ReplaceString(ref utfString, "%stream_title%", Program.Bot?.TitleText);
+            Common.ReplaceString(ref utfString, "%stream_game%", Program.Bot?.CategoryText);
 
             try
             {

@@ -353,7 +353,7 @@ namespace AllaVia.Services.WebService
 
 			try
 			{
-				retContent = String.Format("<input type=\"text\" name=\"id\" value=\"{0}\" style=\"block-size: 0;visibility: hidden;position: absolute;z-index: -5;\" >", currentItem);
+				retContent = String.Format("<input type=\"text\" name=\"item\" value=\"{0}\" style=\"block-size: 0;visibility: hidden;position: absolute;z-index: -5;\" >", currentItem);
 				Common.ReplaceString(ref utfString, "%article_edit_id_form%", retContent);
 			}
 			catch

@@ -220,7 +220,6 @@ namespace AllaVia.Services.WebService
                         }
 
                         Boss.TrySaveToFile();
-                        Boss.Reload();
                     }
 
                 }
@@ -532,7 +531,8 @@ namespace AllaVia.Services.WebService
                 qlist.Sort((x, y) => y.GetPoints().CompareTo(x.GetPoints()));
 
                 string str = "";
-                for (int i = 0; i < 5; i++)
+                // Up to five; with no players the first index throws and the catch shows "No users found."
+                for (int i = 0; i < System.Math.Min(5, System.Math.Max(1, qlist.Count)); i++)
                 {
                     var player = qlist[i];
                     str += "<li>" + WebUtility.HtmlEncode(player.GetUser()) + " [" + string.Format("{0:n0}", player.GetPoints()) + "]</li>";

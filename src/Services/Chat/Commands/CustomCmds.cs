@@ -146,7 +146,7 @@ namespace AllaVia.Services.Chat.Commands
                 AuditLog.Write(user, "Chat Commands", "Updated the chat command \"" + originalcmd + "\"" + diffLog);
 
 
-                Program.Bot.RemoveCustomCommand(command);
+                Program.Bot.RemoveCustomCommand(originalcmd);
                 Program.Bot.CreateCustomCommand(command, helpmsg);
                 SaveToFile();
             }
