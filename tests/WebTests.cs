@@ -296,8 +296,10 @@ namespace AllaVia.Tests
             Web.Post(root, "/cp/pointsystem_boss.shtml", "id", "-1", "name", "Web Slime", "fail", "lost", "win", "won %points%", "points", "777", "diff", "7");
             int slime = bosses.FindIndex(x => x.GetBossName() == "Web Slime");
             Assert.Equal(777, bosses[slime].GetPoints());
+            Func<string, bool> saved = name => Harness.WaitUntil(() => File.ReadAllText(FileSystem.GetDataFolder() + "pointsystem_boss.dat").Contains(name));
+            Assert.True(saved("Web Slime"), "the boss was not saved");
             Web.Post(root, "/cp/pointsystem_boss.shtml", "id", slime.ToString(), "name", "Web Slime King", "fail", "lost", "win", "won", "points", "900", "diff", "10");
-            Assert.True(Harness.WaitUntil(() => File.ReadAllText(FileSystem.GetDataFolder() + "pointsystem_boss.dat").Contains("Web Slime King")), "the boss was not saved");
+            saved("Web Slime King");
             Assert.Equal("Web Slime King", Boss.RaidBoss.BossList[slime].GetBossName());
             Assert.Equal(10, Boss.RaidBoss.BossList[slime].GetDifficulty());
             Web.Post(root, "/cp/pointsystem_boss_edit.shtml", "id", slime.ToString(), "type", "Delete");
