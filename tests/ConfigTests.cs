@@ -23,6 +23,7 @@ namespace AllaVia.Tests
 
             Config.Write("Empty", "", "ConfigTests");
             Config.Write("Text", "a = b", "ConfigTests");
+            Config.Write("Lines", "nightbot\r\nstreamelements", "ConfigTests");
             Config.Write("Int", "-42", "ConfigTests");
             Config.Write("Float", "2.25", "ConfigTests");
             Config.Write("ULong", "910000000000000001", "ConfigTests");
@@ -35,6 +36,7 @@ namespace AllaVia.Tests
 
             Assert.Equal("dflt", Config.Read("dflt", "Empty", "ConfigTests"));
             Assert.Equal("a = b", Config.Read("", "Text", "ConfigTests"));
+            Assert.Equal("nightbot\nstreamelements", Config.Read("", "Lines", "ConfigTests"));
             Assert.Equal(43, Config.Read(0, "Int", "ConfigTests"));
             Assert.Equal(5, Config.Read(0, "Int", "ConfigTests2"));
             Assert.Equal(2.25f, Config.Read(0f, "Float", "ConfigTests"));

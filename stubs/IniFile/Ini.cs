@@ -60,7 +60,7 @@ namespace IniFile
                 }
                 else if (current != null && eq > 0 && trimmed[0] != ';' && trimmed[0] != '#')
                 {
-                    current.AddLine(new Property(trimmed.Substring(0, eq).Trim(), trimmed.Substring(eq + 1).Trim()));
+                    current.AddLine(new Property(trimmed.Substring(0, eq).Trim(), trimmed.Substring(eq + 1).Trim().Replace("\\n", "\n")));
                 }
                 else if (current != null)
                 {
@@ -151,7 +151,8 @@ namespace IniFile
             foreach (object item in items)
             {
                 Property property = item as Property;
-                sb.Append(property != null ? property.Name + "=" + (string)property.Value : (string)item).Append(Environment.NewLine);
+                // A value of several lines (a list from the control panel) is kept on one line, its line breaks as \n.
+                sb.Append(property != null ? property.Name + "=" + ((string)property.Value ?? "").Replace("\r\n", "\n").Replace("\n", "\\n") : (string)item).Append(Environment.NewLine);
             }
         }
 
