@@ -66,6 +66,7 @@ namespace AllaVia.Services {
             _client.InteractionCreated += InteractionCreatedAsync;
 
             _commands = new CommandService();
+            _commands.CommandExecuted += CommandExecutedAsync;
 
             DiscordCommands = new Commands();
 

@@ -355,7 +355,8 @@ namespace Discord.WebSocket
             Client = client; Id = id; Username = username; _avatarUrl = avatarUrl; IsBot = isBot;
         }
 
-        public string GetAvatarUrl() { return string.IsNullOrEmpty(_avatarUrl) ? null : _avatarUrl; }
+        // "" for a member without an avatar, as the callers compare it with ""
+        public string GetAvatarUrl() { return _avatarUrl ?? ""; }
 
         // A direct message
         public Task<IUserMessage> SendMessageAsync(string text = null, bool isTTS = false, Embed embed = null, MessageComponent components = null, Embed[] embeds = null)
