@@ -54,7 +54,7 @@ namespace AllaVia.Tests
                     "[TwitchAPI]", "BotUsername=allaviabot", "BotAuth=oauth:secret", "AutoConnect=" + Channel,
                     "ClientId=client", "AccessToken=token", "Timeout=5",
                     "[Discord]", "Token=discord-token", "ServerID=910000000000000001",
-                    "[PointSystem]", "Enabled=true", "") + "\n");
+                    "[PointSystem]", "Enable=true", "") + "\n");
                 Form = Program.Start();
                 Assert.True(WaitUntil(() => Chat.Received.Any(l => l.StartsWith("JOIN")) && Gateway.Received.Any(l => l.Contains("\"login\""))), "the bots did not connect");
                 Assert.True(WaitUntil(() => { try { return Get("/").Length > 0; } catch { return false; } }), "the web server did not answer");
