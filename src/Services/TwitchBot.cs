@@ -212,9 +212,6 @@ namespace AllaVia.Services
                     };
                 }
 
-                if (!pubsub.IsConnected && !stopped)
-                    pubsub.Connect(accessToken, timeout);
-
                 var channel = api.GetChannelAsync(channelId).GetAwaiter().GetResult();
                 if (channel != null)
                 {
@@ -234,6 +231,9 @@ namespace AllaVia.Services
                     IsStreaming = false;
                     Program.PrintToConsole(false, "[Twitch] " + twitch_channel + " is now offline.");
                 }
+                // Last, so that PubSub being out of reach does not hold up the stream status.
+                if (!pubsub.IsConnected && !stopped)
+                    pubsub.Connect(accessToken, timeout);
                 lastPollError = null;
             }
             catch (Exception ex)

@@ -66,7 +66,7 @@ namespace AllaVia.Services.Chat.Commands
                         return;
                     }
 
-                    Program.Bot.SendChatMessage("%name%, the value is incorrect. The accepted values are \"add\", \"edit\" and \"delete\". Example \"!command add my_command This is an example command\"");
+                    Program.Bot.SendChatMessage(client.GetDisplayname() + ", the value is incorrect. The accepted values are \"add\", \"edit\" and \"delete\". Example \"!command add my_command This is an example command\"");
                     return;
             }
         }

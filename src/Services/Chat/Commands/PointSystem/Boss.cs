@@ -148,7 +148,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                     SaveToFile();
                 }
 
-                if (TwitchBot.IsStreaming == true)
+                if (TwitchBot.IsStreaming == true && RaidBoss != null)
                 {
                     if (IsFightingBoss == false)
                     {
