@@ -280,7 +280,7 @@ namespace AllaVia.Tests
 
             Harness.Say("webplayera", "hello");
             Harness.Say("webplayerb", "hello");
-            Assert.True(Harness.WaitUntil(() => Base.PlayerList.Count(p => p.GetUser().StartsWith("webplayer")) == 2), "the chatters got no points");
+            Assert.True(Harness.WaitUntil(() => Base.PlayerList.ToArray().Count(p => p.GetUser().StartsWith("webplayer")) == 2), "the chatters got no points");
             Web.Page(root, "/cp/pointsystem_users.shtml");
             int a = Base.PlayerList.FindIndex(p => p.GetUser() == "webplayera");
             Web.Post(root, "/cp/pointsystem_users.shtml", "id", a.ToString(), "points", "");
