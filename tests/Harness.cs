@@ -43,7 +43,7 @@ namespace AllaVia.Tests
                 Gateway = new LineServer(GatewayReply);
                 Environment.SetEnvironmentVariable("TWITCH_IRC", "127.0.0.1:" + Chat.Port);
                 Environment.SetEnvironmentVariable("TWITCH_HELIX", Helix.Url);
-                Environment.SetEnvironmentVariable("TWITCH_PUBSUB", "ws://127.0.0.1:1");
+                Environment.SetEnvironmentVariable("TWITCH_PUBSUB", FakePubSub.Url);
                 Environment.SetEnvironmentVariable("DISCORD_GATEWAY", "127.0.0.1:" + Gateway.Port);
                 Environment.SetEnvironmentVariable("DISCORD_VOICE_OUT", Root + "voice_out.pcm");
                 Environment.SetEnvironmentVariable("ALLAVIA_WAVEOUT", Root + "sound_out.wav");

@@ -46,7 +46,7 @@ namespace AllaVia.Services
         string accessToken;
         int timeout = 30;
         volatile bool stopped;
-        string lastPollError;
+        string lastPollError, lastPubSubError;
 
         // Stream status, title and game are read from Helix this often.
         const int PollSeconds = 10;
@@ -213,7 +213,20 @@ namespace AllaVia.Services
                 }
 
                 if (!pubsub.IsConnected && !stopped)
-                    pubsub.Connect(accessToken, timeout);
+                {
+                    try
+                    {
+                        pubsub.Connect(accessToken, timeout);
+                        lastPubSubError = null;
+                    }
+                    catch (Exception ex)
+                    {
+                        // Logged once until it changes; the stream status below is still read.
+                        if (ex.Message != lastPubSubError)
+                            Program.PrintToConsole(true, "[Twitch] Could not connect to PubSub: " + ex.Message);
+                        lastPubSubError = ex.Message;
+                    }
+                }
 
                 var channel = api.GetChannelAsync(channelId).GetAwaiter().GetResult();
                 if (channel != null)

@@ -334,11 +334,11 @@ namespace AllaVia.Services
                     return ("is now a Tier 1 subscriber!");
                 case AlertBoxValue.TwitchTier2:
                     if (gifted)
-                        return ("gifted %msg% gifted a Tier 2 subscription!");
+                        return ("gifted %msg% a Tier 2 subscription!");
                     return ("is now a Tier 2 subscriber!");
                 case AlertBoxValue.TwitchTier3:
                     if (gifted)
-                        return ("gifted %msg% gifted a Tier 3 subscription!");
+                        return ("gifted %msg% a Tier 3 subscription!");
                     return ("is now a Tier 3 subscriber!");
                 case AlertBoxValue.GiftedContinued: return ("has continued their gifted subscription!");
                 case AlertBoxValue.GiftedCommunityTier1: return ("has gifted %msg% Tier 1 subscriptions to the community!");
@@ -376,7 +376,7 @@ namespace AllaVia.Services
             {
                 case AlertBoxValue.Bits:
                     {
-                        string[] split = message.Split(new char[] { '|' });
+                        string[] split = message.Split(new char[] { '|' }, 2);
                         output = output.Replace("%bits%", split[0]);
                         message = split[1];
                         break;
@@ -1619,6 +1619,8 @@ namespace AllaVia.Services
                             isPaused = true;
                             time = 0;
                         }
+                        else
+                            MySubaton.OnSubathonBegin();
                         if (MySubaton.IsOver)
                         {
                             isPaused = true;
