@@ -142,18 +142,6 @@ namespace AllaVia.Tests
         }
 
         [Fact]
-        public void ChatBoxLinesCarryTheBadgeImagesFromHelix()
-        {
-            Assert.True(Harness.WaitUntil(() => Program.Bot.ChatBadges.Count > 0), "no badges read");
-            var chat = Queue("m_TodaysChatLog");
-            lock (chat) chat.Clear();
-            Harness.Say("EvBadged", "badge line", "badges=moderator/1,subscriber/3;mod=1;subscriber=1");
-            string[] line = null;
-            Assert.True(Harness.WaitUntil(() => (line = Harness.Get("/chatlog").Split('\n')).Length > 14 && line[1] == "evbadged"), "no chat box line");
-            Assert.Equal("https://badges.test/mod.png;https://badges.test/sub3.png", line[14]);
-        }
-
-        [Fact]
         public void TitleAndGameFromAModeratorReachHelixAndTheAuditLogButNotFromAViewer()
         {
             Harness.Say("EvViewer", "!title viewer title");

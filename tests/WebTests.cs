@@ -374,12 +374,12 @@ namespace AllaVia.Tests
             Assert.DoesNotContain("%twitch_", chat + alert);
 
             Clear("m_TodaysChatLog");
-            Harness.Say("WebViewer", "overlay line Kappa", "color=#112233;badges=moderator/1;mod=1;emotes=25:13-17");
+            Harness.Say("WebViewer", "overlay line Kappa", "color=#112233;badges=moderator/1,subscriber/3;mod=1;emotes=25:13-17");
             var line = Next("/chatlog", "overlay line");
             Assert.Equal(new[] { "0", "webviewer", "WebViewer" }, line.Take(3));
             Assert.Equal(new[] { "True", "overlay line Kappa", "#112233" }, new[] { line[7], line[11], line[12] });
             Assert.StartsWith("Kappa,http", line[13]);
-            Assert.Contains("https://badges.test/mod.png", line[14]);
+            Assert.Equal("https://badges.test/mod.png;https://badges.test/sub3.png", line[14]);
 
             Clear("m_TodaysAlertLog");
             Harness.Chat.Send("@display-name=WebSubber;login=websubber;msg-id=sub;msg-param-sub-plan=2000;msg-param-cumulative-months=1 :tmi.twitch.tv USERNOTICE #" + Harness.Channel);
