@@ -1,6 +1,6 @@
 /*
  * The Twitch panel (TwitchUI) as the main window's button opens it: a quote added through the
- * new-item dialog, a chat command added, applied, renamed and deleted, and its settings saved to
+ * new-item dialog and its edit applied, a chat command added, applied, renamed and deleted, and its settings saved to
  * Config.ini. The dialogs are answered by a WinForms timer while they run.
  */
 using System.IO;
@@ -68,8 +68,11 @@ namespace AllaVia.Tests
                 ClickAnswering(panel, "addQuoteToolStripMenuItem_Click", "Create New Item", "Cancelled quote", "btn_cancel");
                 ClickAnswering(panel, "addQuoteToolStripMenuItem_Click", "Create New Item", "", "btn_ok");
                 Assert.Equal("Panel quote one", Lines("quotes.txt").Last());
+                ((Control)Field(panel, "txt_alert")).Text = "Panel quote edited";
+                Click(panel, "applychanges_alerts_Click");
+                Assert.Equal("Panel quote edited", Lines("quotes.txt").Last());
                 ClickAnswering(panel, "quote_delete_btn_Click", "Remove Current Quote", null, "Yes");
-                Assert.DoesNotContain("Panel quote one", Lines("quotes.txt"));
+                Assert.DoesNotContain("Panel quote edited", Lines("quotes.txt"));
 
                 ClickAnswering(panel, "newToolStripMenuItem_Click", "Create New Item", "panelcmd", "btn_ok");
                 Assert.Contains("panelcmd;;", Lines("chatcommands.txt"));

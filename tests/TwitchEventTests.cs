@@ -199,17 +199,21 @@ namespace AllaVia.Tests
         public void SubathonTimeTestAddsEachTiersAmount()
         {
             Config.Write("Enabled", "false", "Subathon");
-            foreach (var setting in new[] { "IncreasePerTier=true", "Tier1=11", "Tier2=22", "Tier3=33" })
+            foreach (var setting in new[] { "Tier1=11", "Tier2=22", "Tier3=33" })
                 Config.Write(setting.Split('=')[0], setting.Split('=')[1], "Subathon");
             var added = new List<int>();
-            foreach (var plan in new[] { SubscriptionPlan.Prime, SubscriptionPlan.Tier1, SubscriptionPlan.Tier2, SubscriptionPlan.Tier3 })
+            foreach (var increasePerTier in new[] { "true", "false" })
             {
-                lock (MySubaton) MySubaton.TimerAdd.Clear();
-                SubathonTimeTest(plan);
-                Assert.True(Harness.WaitUntil(() => MySubaton.TimerAdd.Count == 1));
-                added.Add(MySubaton.TimerAdd[0]);
+                Config.Write("IncreasePerTier", increasePerTier, "Subathon");
+                foreach (var plan in new[] { SubscriptionPlan.Prime, SubscriptionPlan.Tier1, SubscriptionPlan.Tier2, SubscriptionPlan.Tier3 })
+                {
+                    lock (MySubaton) MySubaton.TimerAdd.Clear();
+                    SubathonTimeTest(plan);
+                    Assert.True(Harness.WaitUntil(() => MySubaton.TimerAdd.Count == 1));
+                    added.Add(MySubaton.TimerAdd[0]);
+                }
             }
-            Assert.Equal(new[] { 11, 11, 22, 33 }, added);
+            Assert.Equal(new[] { 11, 11, 22, 33, 11, 11, 11, 11 }, added);
         }
 
         [Fact]

@@ -123,6 +123,7 @@ namespace AllaVia.Tests
 
             Assert.Equal("0.1; URL=accounts.shtml", Web.Post(root, "/cp/accounts_edit.shtml", "item", none.ToString(), "type", "Delete").Refresh());
             Assert.Null(WebServer.GetUser("webnone"));
+            Assert.DoesNotContain("webnone", File.ReadAllText(FileSystem.GetDataFolder() + "userdata.dat"));
             Web.DeleteAccount(root, "webmod");
         }
 
@@ -249,7 +250,7 @@ namespace AllaVia.Tests
             file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/csv");
             var upload = new MultipartFormDataContent { { new StringContent("%quote% (%date%)"), "quote" }, { file, "csv", "quotes.csv" } };
             Assert.Contains("Quotes Added: 11", root.PostAsync("/cp/quotes_settings.shtml", upload).Result.Text());
-            Assert.Equal("%quote% (%date%)", Config.Read("Syntax", "Quotes"));
+            Assert.Contains("Syntax=%quote% (%date%)", File.ReadAllText(Harness.Root + "Config.ini"));
             Assert.Equal("Imported 11 " + Stamp, Quote.GetQuotes().Last());
             var notCsv = new MultipartFormDataContent { { new StringContent("%quote%"), "quote" }, { new StringContent("hello"), "csv", "notes.txt" } };
             Assert.Contains("Did not contain any quotes", root.PostAsync("/cp/quotes_settings.shtml", notCsv).Result.Text());
@@ -269,14 +270,16 @@ namespace AllaVia.Tests
         {
             var root = Web.SignIn();
             Assert.True(Harness.WaitUntil(() => Base.PlayerList != null && Boss.RaidBoss != null), "the raid bosses were not read");
+            Config.Write("Enable", "", "PointSystem");
             string page = Web.Page(root, "/cp/pointsystem.shtml");
+            Assert.Contains("name=\"enable_ps\" checked", page);
             var fields = Regex.Matches(page, "name=\"(\\w+)\" value=\"([^\"]*)\"").Cast<Match>().SelectMany(m => new[] { m.Groups[1].Value, m.Groups[2].Value })
                 .Concat(Regex.Matches(page, "name=\"(enable_\\w+)\" checked").Cast<Match>().SelectMany(m => new[] { m.Groups[1].Value, "on" })).ToList();
-            var changed = new List<string>(fields) { "enable_ps", "on" };
+            var changed = new List<string>(fields);
             changed[changed.IndexOf("points_name") + 1] = "WebBuckets";
             Assert.Contains("value=\"WebBuckets\"", Web.Page(root, "/cp/pointsystem.shtml", changed.ToArray()));
-            Assert.Equal("WebBuckets", Config.Read("PointsName", "PointSystem"));
-            Web.Post(root, "/cp/pointsystem.shtml", fields.Concat(new[] { "enable_ps", "on" }).ToArray());
+            Assert.Contains("PointsName=WebBuckets", File.ReadAllText(Harness.Root + "Config.ini"));
+            Web.Post(root, "/cp/pointsystem.shtml", fields.ToArray());
 
             Harness.Say("webplayera", "hello");
             Harness.Say("webplayerb", "hello");
@@ -303,7 +306,7 @@ namespace AllaVia.Tests
             Assert.Equal("Web Slime King", Boss.RaidBoss.BossList[slime].GetBossName());
             Assert.Equal(10, Boss.RaidBoss.BossList[slime].GetDifficulty());
             Web.Post(root, "/cp/pointsystem_boss_edit.shtml", "id", slime.ToString(), "type", "Delete");
-            Assert.DoesNotContain(Boss.RaidBoss.BossList, x => x.GetBossName().StartsWith("Web Slime"));
+            Assert.True(Harness.WaitUntil(() => !File.ReadAllText(FileSystem.GetDataFolder() + "pointsystem_boss.dat").Contains("Web Slime")), "the boss delete was not saved");
 
             string[] slots = { "SlotChance", "SlotChanceMin", "SlotChanceMax", "SlotEmotes" };
             var old = slots.Select(k => Config.Read(k, "PointSystem")).ToArray();
@@ -349,7 +352,7 @@ namespace AllaVia.Tests
 
             Web.Post(root, "/cp/chattimers_edit.shtml", "item", (i + 1).ToString(), "type", "Delete");
             Assert.Equal("0.1; URL=chattimers.shtml", Web.Post(root, "/cp/chattimers_edit.shtml", "item", i.ToString(), "type", "Delete").Refresh());
-            Assert.DoesNotContain(ChatTimer.TimerList, t => t.text.EndsWith(Stamp));
+            Assert.DoesNotContain(File.ReadAllLines(FileSystem.GetDataFolder() + "twitchchat_timer.txt"), line => line.Contains(Stamp));
         }
 
         static void Clear(string queue)

@@ -442,6 +442,7 @@ namespace AllaVia.Services
             {
                 SubathonAdd = Config.Read(30, "Tier1", "Subathon");
             }
+            else
             switch (subscriptionPlan)
             {
                 case SubscriptionPlan.Tier2:

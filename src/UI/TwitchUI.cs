@@ -221,6 +221,8 @@ namespace AllaVia.UI
 
 		private void applychanges_alerts_Click(object sender, EventArgs e)
 		{
+			Quote.ModifyQuote(listBox_styles.SelectedIndex, txt_alert.Text, "");
+
 			QuoteItemButtonsReset();
 		}
 

@@ -83,6 +83,7 @@ namespace AllaVia.Services.Chat
             try
             {
                 TimerList.RemoveAt(id);
+                SaveToFile();
             }
             catch
             {

@@ -111,6 +111,7 @@ namespace AllaVia.Services.WebService
                         AuditLog.Write(user.username, "Accounts", $"Deleted account \"<b>{users[user_index].username}</b>\"");
 
                         WebServer.RemoveUser(user_index);
+                        WebServer.SaveUsers();
 
                         //Redirect
                         resp.AddHeader("refresh", "0.1; URL=accounts.shtml");

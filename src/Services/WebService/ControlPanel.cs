@@ -199,6 +199,7 @@ namespace AllaVia.Services.WebService
                 GrabParserInformation(parser, "quote", out strValue);
                 WebServer.FixOutputStrings(ref strValue); 
                 Config.Write("Syntax", strValue, "Quotes");
+                ConsoleCommandsHooks.SaveConfigFile();
             }
             catch (Exception err)
             {

@@ -57,7 +57,7 @@ namespace AllaVia.Services.WebService
 				return true;
 			}
 
-			if (user == UserType.None)
+			if (user == UserType.None || user == UserType.FullAccess)
 			{
 				return true;
 			}

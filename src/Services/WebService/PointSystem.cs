@@ -118,6 +118,7 @@ namespace AllaVia.Services.WebService
                     ApplyConfig(result, "PointsNameSingle", "PointSystem", ApplyConfigType.String);
 
 
+                    ConsoleCommandsHooks.SaveConfigFile();
                     Base.ReloadSystem();
                 }
                 catch (Exception e)
@@ -546,7 +547,7 @@ namespace AllaVia.Services.WebService
             }
 
 
-            ReplaceString(ref utfString, "%ps_enable%", (Config.Read(false, "Enable", "PointSystem")) ? "checked" : "");
+            ReplaceString(ref utfString, "%ps_enable%", (Config.Read(true, "Enable", "PointSystem")) ? "checked" : "");
             ReplaceString(ref utfString, "%ps_enable_boss%", (Config.Read(false, "EnableBosses", "PointSystem")) ? "checked" : "");
             ReplaceString(ref utfString, "%ps_enable_timepoints%", (Config.Read(false, "EnableTimePoints", "PointSystem")) ? "checked" : "");
 
@@ -694,6 +695,7 @@ namespace AllaVia.Services.WebService
                     if (result.Equals("Delete"))
                     {
                         Boss.RaidBoss.BossList.RemoveAt(id);
+                        Boss.TrySaveToFile();
                         resp.AddHeader("refresh", "0.1; URL=pointsystem_boss.shtml");
                     }
                 }
