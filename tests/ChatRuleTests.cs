@@ -76,6 +76,8 @@ namespace AllaVia.Tests
             Assert.True(LinkRestrictions.IsRestricted(viewer, "look at evil-site.com/free"));
             Assert.True(LinkRestrictions.IsRestricted(viewer, "see https://www.example.org/page"));
             Assert.True(LinkRestrictions.IsRestricted(viewer, "i like pie.lol"));
+            Assert.True(LinkRestrictions.IsRestricted(viewer, "look at evil-site.com/free, not twitch.tv"));
+            Assert.True(LinkRestrictions.IsRestricted(viewer, "see nottwitch.tv/x"));
             Assert.False(LinkRestrictions.IsRestricted(viewer, "my clip https://clips.twitch.tv/abc"));
             Assert.False(LinkRestrictions.IsRestricted(viewer, "follow twitch.tv/somebody"));
             Assert.False(LinkRestrictions.IsRestricted(viewer, "version 1.2.3 is out"));

@@ -1,7 +1,7 @@
 /*
  * The DownloadProgress control drawn to a bitmap (the share of the bar in its colour for a value,
- * in continuous and block style, values clamped to the range), and PictureService with an
- * HttpClient handed in that answers on this machine.
+ * in continuous and block style, values clamped to the range, and painted by a parent that draws
+ * on after it), and PictureService with an HttpClient handed in that answers on this machine.
  */
 using System.Drawing;
 using System.IO;
@@ -57,6 +57,23 @@ namespace AllaVia.Tests
                 filled = Filled(bar);
                 Assert.True(filled[4] && filled[18] && filled[23] && filled[118] && filled[132]);
                 Assert.False(filled[3] || filled[19] || filled[22] || filled[133] || filled[137]);
+
+                // A parent drawing the bar into its own picture draws on after it
+                using (var bitmap = new Bitmap(bar.Width, bar.Height))
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    new Host().PaintWith(bar, graphics);
+                    Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(0, 0).ToArgb());
+                }
+            }
+        }
+
+        class Host : Control
+        {
+            public void PaintWith(Control child, Graphics graphics)
+            {
+                InvokePaint(child, new PaintEventArgs(graphics, child.ClientRectangle));
+                graphics.FillRectangle(Brushes.Red, 0, 0, 1, 1);
             }
         }
 

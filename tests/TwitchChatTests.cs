@@ -142,8 +142,13 @@ namespace AllaVia.Tests
                 Say(user, "hi");
             Say("TdA", "!duel tdghost 10");
             Assert.NotNull(BotSays("TdA, tdghost does not exist."));
+            Base.GetPlayer("tdd").UpdatePoints(5000);
+            Say("TdC", "!duel tdd 5000");
+            Assert.NotNull(BotSays("TdC, you do not have enough Points for that boyo."));
             Say("TdC", "!duel tdd 5");
             Assert.NotNull(BotSays("TdC, has challenged tdd."));
+            Say("TdC", "!accept");
+            Assert.NotNull(BotSays("TdC, you are not being challenged to a duel."));
             Say("TdD", "!decline");
             Assert.NotNull(BotSays("tdc, tdd has declined your duel offer."));
             Say("TdD", "!decline");

@@ -45,9 +45,12 @@ namespace AllaVia.Tests
             Assert.Equal(LoginPage, first.GetAsync("/cp/index.shtml").Result.Refresh());
             Assert.Equal("", Home("userdata=websession; usersession=" + token));
             Assert.Equal(LoginPage, Home("userdata=root; usersession=" + token));
+            // Idle for over an hour
+            WebServer.GetUser("websession").LastOnline = DateTime.Now.AddHours(-2);
+            Assert.Equal(LoginPage, Home("userdata=websession; usersession=" + token));
 
-            Assert.True(WebServer.IsUserLoggedIn("root", "127.0.0.1:" + Harness.WebPort));
-            Assert.False(WebServer.IsUserLoggedIn("root", "10.0.0.9:" + Harness.WebPort));
+            Assert.True(WebServer.IsUserLoggedIn("root", "127.0.0.1"));
+            Assert.False(WebServer.IsUserLoggedIn("root", "10.0.0.9"));
             second.GetAsync("/logout").Wait();
             Assert.Equal(LoginPage, Home("userdata=websession; usersession=" + token));
             Web.DeleteAccount(root, "websession");

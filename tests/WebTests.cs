@@ -131,16 +131,18 @@ namespace AllaVia.Tests
         public void AuditLogIsListedAndCleared()
         {
             var root = Web.SignIn();
-            Web.Post(root, "/cp/commands.shtml", "item", "-1", "command", "weblog" + Stamp, "helpmsg", "h", "response", "r");
-            Assert.Equal("Created a new chat command \"weblog" + Stamp + "\"", AuditLog._LogData[0].Message);
-            Assert.Contains(">" + WebServer.RootAdmin.DisplayName + "</span>", Web.Page(root, "/cp/logs.shtml"));
+            Web.Post(root, "/cp/commands.shtml", "item", "-1", "command", "weblog<3" + Stamp, "helpmsg", "h", "response", "r");
+            Assert.Equal("Created a new chat command \"weblog<3" + Stamp + "\"", AuditLog._LogData[0].Message);
+            string logs = Web.Page(root, "/cp/logs.shtml");
+            Assert.Contains(">" + WebServer.RootAdmin.DisplayName + "</span>", logs);
+            Assert.Contains("Created a new chat command &quot;weblog&lt;3" + Stamp + "&quot;", logs);
 
             Assert.Equal("", root.GetAsync("/cp/logs.shtml?clear=0").Result.Refresh());
             Assert.NotEmpty(AuditLog._LogData);
             Assert.Equal("0.1; URL=logs.shtml", root.GetAsync("/cp/logs.shtml?clear=1").Result.Refresh());
             Assert.Empty(AuditLog._LogData);
             Assert.DoesNotContain("<tr><td style=\"width: 20%\">", Web.Page(root, "/cp/logs.shtml"));
-            CustomCmds.Remove(CustomCmds.List.FindIndex(c => c.command == "weblog" + Stamp));
+            CustomCmds.Remove(CustomCmds.List.FindIndex(c => c.command == "weblog<3" + Stamp));
         }
 
         [Fact]
@@ -199,6 +201,9 @@ namespace AllaVia.Tests
             string page = Web.Page(user, "/cp/user.shtml");
             Assert.Contains("<img src=\"https://cdn.discordapp.com/avatars/950000000000000001/", page);
             Assert.Contains("value=\"-1\" checked", page);
+            // A choice of the site's avatars stays chosen without a Discord avatar
+            user.PostAsync("/cp/user.shtml", new MultipartFormDataContent { { new StringContent("webuser"), "item" }, { new StringContent("Web User"), "displayname" }, { new StringContent("2"), "avatar-choose" } }).Wait();
+            Assert.Contains("id=\"avatar-choice-2\" name=\"avatar-choose\" checked", Web.Page(user, "/cp/user.shtml"));
             Assert.Contains("Signed in as <b>Web User</b>", Web.Page(Web.SignIn("webuser", "newpass"), "/cp/index.shtml"));
             Web.DeleteAccount(root, "webuser");
         }
@@ -245,13 +250,14 @@ namespace AllaVia.Tests
             Assert.Equal("Edited quote " + Stamp, Quote.GetQuotes()[start]);
             Assert.Equal("0.1; URL=quotes.shtml", Web.Post(root, "/cp/quote_edit.shtml", "item", (start + 1).ToString(), "type", "Delete").Refresh());
 
-            string csv = "ID,Text,Date\n" + string.Join("\n", Enumerable.Range(1, 11).Select(i => i + ",Imported " + i + " " + Stamp)) + "\n12,\n";
+            string csv = "ID,Text,Date\n" + string.Join("\n", Enumerable.Range(1, 11).Select(i => i + ",Imported " + i + " " + Stamp)) + "\n12,\n" +
+                "13,Documented " + Stamp + ",2023-01-01 10:00:00,Games,testchannel,1001\r\n";
             var file = new ByteArrayContent(Encoding.UTF8.GetBytes(csv));
             file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/csv");
             var upload = new MultipartFormDataContent { { new StringContent("%quote% (%date%)"), "quote" }, { file, "csv", "quotes.csv" } };
-            Assert.Contains("Quotes Added: 11", root.PostAsync("/cp/quotes_settings.shtml", upload).Result.Text());
+            Assert.Contains("Quotes Added: 12", root.PostAsync("/cp/quotes_settings.shtml", upload).Result.Text());
             Assert.Contains("Syntax=%quote% (%date%)", File.ReadAllText(Harness.Root + "Config.ini"));
-            Assert.Equal("Imported 11 " + Stamp, Quote.GetQuotes().Last());
+            Assert.Equal("Documented " + Stamp, Quote.GetQuotes().Last());
             var notCsv = new MultipartFormDataContent { { new StringContent("%quote%"), "quote" }, { new StringContent("hello"), "csv", "notes.txt" } };
             Assert.Contains("Did not contain any quotes", root.PostAsync("/cp/quotes_settings.shtml", notCsv).Result.Text());
 

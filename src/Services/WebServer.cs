@@ -297,7 +297,10 @@ namespace AllaVia.Services
                     }
                 }
 
-                m_TodaysChatLog.Add(new Logger.Chat(client, message, emo, badge, chatStyle));
+                lock (m_TodaysChatLog)
+                {
+                    m_TodaysChatLog.Add(new Logger.Chat(client, message, emo, badge, chatStyle));
+                }
             }
             catch(Exception ex)
             {
@@ -391,7 +394,10 @@ namespace AllaVia.Services
                     break;
             }
 
-            m_TodaysAlertLog.Add(new Logger.AlertBox(display_name, message, output, snd, img, snd_vol, alert_time));
+            lock (m_TodaysAlertLog)
+            {
+                m_TodaysAlertLog.Add(new Logger.AlertBox(display_name, message, output, snd, img, snd_vol, alert_time));
+            }
         }
 
         public static void DisplayAlertBox(string display_name, SubscriptionPlan subscriptionPlan, string resubMessage, bool gifted = false)
@@ -458,7 +464,10 @@ namespace AllaVia.Services
                 (
                     () =>
                     {
-                        MySubaton.TimerAdd.Add(SubathonAdd);
+                        lock (MySubaton)
+                        {
+                            MySubaton.TimerAdd.Add(SubathonAdd);
+                        }
                         TrySaveSubathonData();
                     }
                 );
@@ -580,11 +589,11 @@ namespace AllaVia.Services
         private static bool IsLocalIP(string ip)
         {
             // Check if this is the root user, we must check if it's localhost
-            if (string.Format("{0}:{1}", WebServer.GetLocalIP(), server_port).ToLower().Equals(ip.ToLower()))
+            if (WebServer.GetLocalIP().Equals(ip))
             {
                 return true;
             }
-            else if (ip.ToLower().Equals($"[::1]:{server_port}"))
+            else if (IPAddress.IsLoopback(IPAddress.Parse(ip)))
             {
                 return true;
             }
@@ -995,7 +1004,7 @@ namespace AllaVia.Services
             {
                 fileType = FileTypes.TypeFontWoff2;
             }
-            if (file.ToLower().Contains(".woff"))
+            else if (file.ToLower().Contains(".woff"))
             {
                 fileType = FileTypes.TypeFontWoff;
             }
@@ -1384,7 +1393,7 @@ namespace AllaVia.Services
         {
             foreach (LoggedInUser user in AvailableUsers)
             {
-                if ((user.LastOnline - DateTime.Now).TotalHours > 0)
+                if ((DateTime.Now - user.LastOnline).TotalHours > 1)
                 {
                     user.IsLoggedIn = false;
                     user.hostlocation = "";
@@ -1472,7 +1481,7 @@ namespace AllaVia.Services
                             if (username_exist && password_match)
                             {
                                 loginsearch.IsLoggedIn = true;
-                                loginsearch.hostlocation = req.UserHostAddress;
+                                loginsearch.hostlocation = req.RemoteEndPoint.Address.ToString();
                                 loginsearch.LastOnline = DateTime.Now;
 
                                 Cookie cookie = new Cookie("userdata", login_username);
@@ -1508,7 +1517,7 @@ namespace AllaVia.Services
                     Cookie cookieInfo = req.Cookies["userdata"];
                     if (cookieInfo != null)
                     {
-                        if (IsUserLoggedIn(cookieInfo.Value, req.UserHostAddress) && HasValidSession(req, cookieInfo.Value))
+                        if (IsUserLoggedIn(cookieInfo.Value, req.RemoteEndPoint.Address.ToString()) && HasValidSession(req, cookieInfo.Value))
                         {
                             logged_in = true;
                         }
@@ -1553,15 +1562,17 @@ namespace AllaVia.Services
                     var cookieInfo = req.Cookies["userdata"];
                     if (cookieInfo != null)
                     {
-                        if (IsUserLoggedIn(cookieInfo.Value, req.UserHostAddress) && HasValidSession(req, cookieInfo.Value))
+                        if (IsUserLoggedIn(cookieInfo.Value, req.RemoteEndPoint.Address.ToString()) && HasValidSession(req, cookieInfo.Value))
                         {
                             LoggedInUser User = GetUser(cookieInfo.Value);
                             User.IsLoggedIn = true;
-                            User.hostlocation = req.UserHostAddress;
+                            User.hostlocation = req.RemoteEndPoint.Address.ToString();
                             User.LastOnline = DateTime.Now;
 
                             Cookie cookie = cookieInfo;
                             cookie.Expires = DateTime.Now.AddHours(1);
+                            AppendCookie(resp, cookie);
+                            AppendCookie(resp, new Cookie("usersession", req.Cookies["usersession"].Value) { Expires = cookie.Expires, HttpOnly = true });
 
                             noaccess = false;
                         }
@@ -1601,12 +1612,13 @@ namespace AllaVia.Services
                 string filePath = FileSystem.GetBaseRoot() + "Web" + localPath;
                 byte[] buf = null;
 
-                // Read file
-                if (File.Exists(filePath))
+                // Read file, only from inside the web folder
+                bool inWebFolder = Path.GetFullPath(filePath).StartsWith(Path.GetFullPath(FileSystem.GetBaseRoot() + "Web") + Path.DirectorySeparatorChar);
+                if (inWebFolder && File.Exists(filePath))
                 {
                     buf = File.ReadAllBytes(filePath);
                 }
-                else if (File.Exists(filePath + ".shtml"))
+                else if (inWebFolder && File.Exists(filePath + ".shtml"))
                 {
                     buf = File.ReadAllBytes(filePath + ".shtml");
                 }
@@ -1825,6 +1837,16 @@ namespace AllaVia.Services
             {
                 Program.PrintToConsole(true, "[WebServer::HandleIncomingConnections] Warning: ");
                 Program.PrintToConsole(true, exe.Message + "\n");
+                // The client gets an error instead of waiting for an answer
+                try
+                {
+                    ctx.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                    ctx.Response.Close();
+                }
+                catch
+                {
+                    ctx.Response.Abort();
+                }
             }
         }
 		private bool CanGrabLog(DateTime LogTimer)

@@ -11,10 +11,11 @@ namespace AllaVia.Utils
     static Ini ConfigIniFile;
     public static void LoadFile()
     {
-      ConfigIniFile = new Ini(new IniLoadSettings { Encoding = Encoding.Unicode, DetectEncoding = true, CaseSensitive = true });
+      IniLoadSettings settings = new IniLoadSettings { Encoding = Encoding.Unicode, DetectEncoding = true, CaseSensitive = true };
+      ConfigIniFile = new Ini(settings);
       try
       {
-        ConfigIniFile = Ini.Load(File.ReadAllText(inifile));
+        ConfigIniFile = Ini.Load(File.ReadAllText(inifile), settings);
       }
       catch (System.Exception e)
       {

@@ -15,8 +15,8 @@ namespace IniFile
 {
     public class IniLoadSettings
     {
+        // These two only matter when reading from a file or stream, which no caller does
         public Encoding Encoding { get; set; } = new UTF8Encoding(false);
-        // Only matters when reading from a file or stream, which no caller does
         public bool DetectEncoding { get; set; }
         public bool CaseSensitive { get; set; }
     }
@@ -85,7 +85,7 @@ namespace IniFile
             {
                 section.WriteTo(sb);
             }
-            File.WriteAllText(path, sb.ToString(), settings.Encoding);
+            File.WriteAllText(path, sb.ToString(), new UTF8Encoding(false));
         }
 
         public IEnumerator<Section> GetEnumerator() => sections.GetEnumerator();

@@ -82,7 +82,10 @@ namespace AllaVia.Services.Chat
         {
             try
             {
-                TimerList.RemoveAt(id);
+                lock (TimerList)
+                {
+                    TimerList.RemoveAt(id);
+                }
                 SaveToFile();
             }
             catch
@@ -123,7 +126,10 @@ namespace AllaVia.Services.Chat
 
             AuditLog.Write(user, "Chat Timers", "Created a new chat timer \"" + text + "\" with <b>" + DelayString + "</b> of delay");
 
-            TimerList.Add(new ChatTimerType(text, delay));
+            lock (TimerList)
+            {
+                TimerList.Add(new ChatTimerType(text, delay));
+            }
             SaveToFile();
         }
 

@@ -288,7 +288,10 @@ namespace AllaVia.Services.WebService
 
                             AuditLog.Write(user.username, "Accounts", $"Created a new account \"<b>{username}</b>\" with the User Role <b>{usertype}</b>");
 
+                            int count = WebServer.AvailableUsers.Count;
                             WebServer.CreateUser(username, password, usertype);
+                            if (WebServer.AvailableUsers.Count > count && !displayname.Equals(""))
+                                WebServer.AvailableUsers[count].DisplayName = displayname;
                         }
 
                         //Then save users to file

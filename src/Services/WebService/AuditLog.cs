@@ -259,7 +259,7 @@ namespace AllaVia.Services.WebService
                     string user_tag = "";
 
                     //If There was no user, then it was the bots fault :)
-                    if (log.User.Equals(""))
+                    if (string.IsNullOrEmpty(log.User))
                     {
                         user_tag = $"<span style=\"position: relative;left: 20px;\">AllaVia</span>";
                     }
@@ -270,12 +270,17 @@ namespace AllaVia.Services.WebService
                         
 
                         if(user_grab != null)
-                            user_tag = $"<span style=\"position: relative;left: 20px;\">{user_grab.DisplayName}</span>";
+                            user_tag = $"<span style=\"position: relative;left: 20px;\">{WebUtility.HtmlEncode(user_grab.DisplayName)}</span>";
                         else
-                            user_tag = $"<a href=\"//twitch.tv/{log.User}\"><i class=\"fa-brands fa-twitch\"></i>{log.User}</a>";
+                            user_tag = $"<a href=\"//twitch.tv/{WebUtility.HtmlEncode(log.User)}\"><i class=\"fa-brands fa-twitch\"></i>{WebUtility.HtmlEncode(log.User)}</a>";
                     }
 
-                    data += $"<tr><td style=\"width: 20%\">{user_tag}</td><td><label for=\"toggle{i}\"><a style=\"cursor: pointer\"><i class=\"fa-solid fa-circle-info\"></i> {log.Event}</a></label><input type=\"checkbox\" id=\"toggle{i}\" class=\"visually-hidden\"><span class=\"log-msg\">{log.Message}</span></td><td style=\"width: 30%\">{log.Timestamp.ToString("MMMM dd, yyyy")}</td></tr>";
+                    // The message keeps the bold and line breaks its writers add; all else in it is shown as text
+                    string message = WebUtility.HtmlEncode(log.Message);
+                    foreach (string tag in new[] { "<b>", "</b>", "<br />", "<br/>" })
+                        message = message.Replace(WebUtility.HtmlEncode(tag), tag);
+
+                    data += $"<tr><td style=\"width: 20%\">{user_tag}</td><td><label for=\"toggle{i}\"><a style=\"cursor: pointer\"><i class=\"fa-solid fa-circle-info\"></i> {WebUtility.HtmlEncode(log.Event)}</a></label><input type=\"checkbox\" id=\"toggle{i}\" class=\"visually-hidden\"><span class=\"log-msg\">{message}</span></td><td style=\"width: 30%\">{log.Timestamp.ToString("MMMM dd, yyyy")}</td></tr>";
                 }
 
                 Common.ReplaceString(ref utfString, "%logs%", data);

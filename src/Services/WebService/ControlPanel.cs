@@ -5,6 +5,7 @@ using System.Text;
 using System.Net;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using HttpMultipartParser;
 using AllaVia.Utils;
 using AllaVia.Services.Chat;
@@ -160,13 +161,14 @@ namespace AllaVia.Services.WebService
                             string[] individualData = csvEntry.Split(new char[] { ',' }, 2);
                             if (individualData.Length > 1)
                             {
-                                string quoteString = individualData[1];
+                                // The text column, in double quotes when it holds a comma or a quote
+                                string quoteString = Regex.Match(individualData[1], "^\"(?<text>(?:[^\"]|\"\")*)\"|^(?<text>[^,\r]*)").Groups["text"].Value;
 
                                 // Make sure it's not an empty or invalid string
                                 // \"\" = " (double quote)
                                 if (!individualData[0].Equals("") && !individualData[0].Equals("ID"))
                                 {
-                                    Common.ReplaceString(ref quoteString, "\"\"", "");
+                                    Common.ReplaceString(ref quoteString, "\"\"", "\"");
                                     if (!quoteString.Equals(" ") && !quoteString.Equals(""))
                                     {
                                         Quote.AddNewQuote(quoteString, true, "", false);
@@ -376,7 +378,6 @@ namespace AllaVia.Services.WebService
                 Common.ReplaceString(ref utfString, "%quotes_amount%", amountStr);
             }
             catch { }
-            Common.ReplaceString(ref utfString, "%quote_string%", Config.Read(@"%quote% [%stream_game%] [%date%]", "Syntax", "Quotes"));
 
             int quote_id = -1;
             if (req.HttpMethod == "POST")
@@ -445,13 +446,13 @@ namespace AllaVia.Services.WebService
                 if (req.HttpMethod == "POST")
                 {
                     QuoteSettingsChanges(ref utfString, user, post, req, resp);
-                    return;
                 }
                 else
                 {
                     Common.ReplaceString(ref utfString, "%qoute_import%", "");
                 }
             }
+            Common.ReplaceString(ref utfString, "%quote_string%", Config.Read(@"%quote% [%stream_game%] [%date%]", "Syntax", "Quotes"));
         }
 
         public static void ReadCommandList(ref string utfString, string[] urlfragments, bool validCookie, HttpListenerRequest req, HttpListenerResponse resp, string post, WebServer.LoggedInUser user)
@@ -726,7 +727,6 @@ namespace AllaVia.Services.WebService
                     if (currentAvatarChoice > -1 && discordpath.Equals(""))
                     {
                         Common.ReplaceString(ref utfString, "%avatar_choices_discord%", @"disabled");
-                        currentAvatarChoice = 0;
                     }
                     else
                     {

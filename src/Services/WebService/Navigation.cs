@@ -134,7 +134,7 @@ namespace AllaVia.Services.WebService
 			{
 				var item = navList[i];
 				string active = "";
-				if (item.HasItem(requestPage) || (i == 0 && requestPage.Equals("")))
+				if (item.HasItem(requestPage) || (i == 0 && requestPage.Equals("/")))
 				{
 					active = "class=\"active\"";
 				}

@@ -69,7 +69,7 @@ namespace AllaVia.Services.WebService
         public static void CallPostFunction(string path, WebServer.LoggedInUser user, string post, HttpListenerRequest req)
         {
             // Only for signed-in users
-            if (user == null || !WebServer.IsUserLoggedIn(user.username, req.UserHostAddress))
+            if (user == null || !WebServer.IsUserLoggedIn(user.username, req.RemoteEndPoint.Address.ToString()))
                 return;
 
             try

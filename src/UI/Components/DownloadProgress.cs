@@ -27,13 +27,15 @@ namespace AllaVia.UI.Components
         /// </summary>
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             base.Invalidate();
             this.updateblocks = true;
         }
 
         /// <summary>
-        /// The brush is built from BarColor on each paint and disposed afterwards. The bar is drawn
-        /// before the border so the border lines sit on top of the bar's edges.
+        /// The brush is built from BarColor on each paint and disposed afterwards; the Graphics
+        /// belongs to the caller. The bar is drawn before the border so the border lines sit on
+        /// top of the bar's edges.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -42,7 +44,6 @@ namespace AllaVia.UI.Components
             this.DrawProgerssBar(graphics, brush);
             this.Draw3DBorder(graphics);
             brush.Dispose();
-            graphics.Dispose();
         }
 
         public int Minimum
@@ -135,8 +136,8 @@ namespace AllaVia.UI.Components
                 Rectangle clientRectangle2 = base.ClientRectangle;
                 // These are the new and old fill fractions. Example: width 300 with min 0 and max
                 // 100, when val moves from 40 to 70, the widths become 210 and 120.
-                float num2 = (float)(this.val - this.min) / (float)(this.max - this.min);
-                float num3 = (float)(num - this.min) / (float)(this.max - this.min);
+                float num2 = this.max == this.min ? 1f : (float)(this.val - this.min) / (float)(this.max - this.min);
+                float num3 = this.max == this.min ? 1f : (float)(num - this.min) / (float)(this.max - this.min);
                 clientRectangle.Width = (int)((float)clientRectangle.Width * num2);
                 clientRectangle2.Width = (int)((float)clientRectangle2.Width * num3);
                 Rectangle rectangle = default(Rectangle);
@@ -434,11 +435,11 @@ namespace AllaVia.UI.Components
         /// <summary>
         /// Every band starts at Y 2 and is 80% of the height, truncated: a 42-pixel control gives
         /// 33 rows. Blocks and Continuous are limited by the fill fraction of val. Marquee ignores
-        /// val and uses the whole client area.
+        /// val and uses the whole client area. With min equal to max the bar is full.
         /// </summary>
         private void DrawProgerssBar(Graphics g, SolidBrush brush)
         {
-            float num = (float)(this.val - this.min) / (float)(this.max - this.min);
+            float num = this.max == this.min ? 1f : (float)(this.val - this.min) / (float)(this.max - this.min);
             Rectangle clientRectangle = base.ClientRectangle;
             clientRectangle.Y = 2;
             clientRectangle.Width = (int)((float)clientRectangle.Width * num);

@@ -30,7 +30,7 @@ namespace AllaVia.Services.Chat.Commands
                 string[] tokens = line.Split(';');
                 string response = "Default Response.";
 
-                if (tokens.Length <= 1)
+                if (tokens.Length <= 1 || !int.TryParse(tokens[1], out int minutes))
                 {
                     Program.PrintToConsole(false, ">> Failed to read auto ban for [" + line + "]\nMake sure it has at least 3 arguments.");
                     continue;
@@ -38,7 +38,7 @@ namespace AllaVia.Services.Chat.Commands
 
                 if (tokens.Length > 2)
                     response = tokens[2];
-                List.Add(new AutoBanVariable(tokens[0], int.Parse(tokens[1]), response));
+                List.Add(new AutoBanVariable(tokens[0], minutes, response));
             }
         }
 
@@ -59,18 +59,21 @@ namespace AllaVia.Services.Chat.Commands
 
         public static bool HasAutoBan(CArgumentClient user, string msg, bool user_is_immune, TwitchBot client)
         {
-            foreach (AutoBanVariable item in List)
+            lock (List)
             {
-                if(msg.ToLower().Contains(item.message.ToLower()))
+                foreach (AutoBanVariable item in List)
                 {
-                    if (user_is_immune)
-                        break;
+                    if(msg.ToLower().Contains(item.message.ToLower()))
+                    {
+                        if (user_is_immune)
+                            break;
 
-                    Program.PrintToConsole(true, ">> Auto Banned " + user.GetUsername() + ". ");
-                    Program.PrintToConsole(true, "Message: " + msg + ".\n");
+                        Program.PrintToConsole(true, ">> Auto Banned " + user.GetUsername() + ". ");
+                        Program.PrintToConsole(true, "Message: " + msg + ".\n");
 
-                    client.TimeoutUser(user, item.minutes, true, item.response, true);
-                    return true;
+                        client.TimeoutUser(user, item.minutes, true, item.response, true);
+                        return true;
+                    }
                 }
             }
             return false;
@@ -81,10 +84,9 @@ namespace AllaVia.Services.Chat.Commands
             if (Program.Bot == null)
                 return;
 
-            HasReadFile = false;
-
             lock (List)
             {
+                HasReadFile = false;
                 List.Clear();
                 ReadFile();
             }

@@ -133,11 +133,11 @@ namespace AllaVia.Services.Chat.Commands
                     diffLog = "<br />Chat Command changed to \"" + command + "\"";
 
                 if (!custom.response.Equals(response))
-                    diffLog = "<br />Response changed to \"" + response + "\"";
+                    diffLog += "<br />Response changed to \"" + response + "\"";
 
 
                 if (!custom.help.Equals(helpmsg))
-                    diffLog = "<br />Help Message changed to \"" + helpmsg + "\"";
+                    diffLog += "<br />Help Message changed to \"" + helpmsg + "\"";
 
                 custom.command = command;
                 custom.response = response;

@@ -52,14 +52,16 @@ namespace AllaVia.Services.Chat.Commands
 
         static bool IsURL(string message)
         {
-            string text = message;
+            string text = message.ToLower();
             // Remove the header so we're just left with .com
             Common.ReplaceString(ref text, "https://", "");
             Common.ReplaceString(ref text, "http://", "");
             Common.ReplaceString(ref text, "www.", "");
 
+            // The link's host is a whitelisted one or a subdomain of it
+            string host = text.Split('/', '?', '#', ':')[0];
             foreach (string item in m_Whitelist)
-                if (text.Contains(item))
+                if (host.Equals(item.ToLower()) || host.EndsWith("." + item.ToLower()))
                     return true;  
 
             return false;
@@ -73,16 +75,13 @@ namespace AllaVia.Services.Chat.Commands
             if (client.IsModerator())
                 return false;
 
-            if (IsURL(message))
-                return false;
-
-            // Perform a full check now
+            // Perform a full check now, each link on its own
             Regex regex = new Regex(@"[(http(s)?):\/\/(www\.)?a-zA-Z0-9@:%._\+~#=]{2,256}\.[a-z]{2,6}\b([-a-zA-Z0-9@:%_\+.~#?&//=]*)");
             List<Match> matches = regex.Matches(message).Cast<Match>().ToList(); ;
 
             foreach (Match m in matches)
             {
-                if (!m.Success)
+                if (!m.Success || IsURL(m.Value))
                     continue;
                 return true;
             }

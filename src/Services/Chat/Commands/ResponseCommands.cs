@@ -116,27 +116,30 @@ namespace AllaVia.Services.Chat.Commands
 
         public static bool HasResponse(CArgumentClient client, string msg)
         {
-            foreach (CustomResponses item in List)
+            lock (List)
             {
-                if (item.command.Equals(msg))
+                foreach (CustomResponses item in List)
                 {
-                    if (!item.response.Equals(""))
+                    if (item.command.Equals(msg))
                     {
-                        string text = item.response;
-                        Common.ReplaceClientArguments(client, ref text);
-
-                        Program.Bot.SendChatMessage(text);
-                    }
-
-                    if (!item.sound.Equals(""))
-                    {
-                        if ((DateTime.Now - item.sound_delay).TotalSeconds > Config.Read(5, "ResponseAudioDelay", "AntiSpam"))
+                        if (!item.response.Equals(""))
                         {
-                            AudioPlaybackEngine.Instance.PlaySound(FileSystem.GetSoundFolder() + item.sound);
-                            item.sound_delay = DateTime.Now;
+                            string text = item.response;
+                            Common.ReplaceClientArguments(client, ref text);
+
+                            Program.Bot.SendChatMessage(text);
                         }
+
+                        if (!item.sound.Equals(""))
+                        {
+                            if ((DateTime.Now - item.sound_delay).TotalSeconds > Config.Read(5, "ResponseAudioDelay", "AntiSpam"))
+                            {
+                                AudioPlaybackEngine.Instance.PlaySound(FileSystem.GetSoundFolder() + item.sound);
+                                item.sound_delay = DateTime.Now;
+                            }
+                        }
+                        return true;
                     }
-                    return true;
                 }
             }
 
@@ -148,10 +151,9 @@ namespace AllaVia.Services.Chat.Commands
             if (Program.Bot == null)
                 return;
 
-            HasReadFile = false;
-
             lock (List)
             {
+                HasReadFile = false;
                 List.Clear();
                 ReadFile();
             }

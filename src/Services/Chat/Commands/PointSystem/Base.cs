@@ -72,6 +72,12 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             catch
             {
                 Program.PrintToConsole(false, "[WebServer] Failed to read  file at the destination: [" + dataloc + "].");
+                // Kept aside, so that the next save doesn't overwrite the points it holds
+                if (file != null)
+                {
+                    File.Copy(dataloc, dataloc + ".unreadable", true);
+                    Program.PrintToConsole(false, "[WebServer] Kept it as [" + dataloc + ".unreadable].");
+                }
             }
             finally
             {
@@ -126,12 +132,15 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         // returns null if not in a duel state
         public static Duel IsDuelPlayer(string client)
         {
-            foreach (var player in DuelList)
+            lock (DuelList)
             {
-                if (player.user.Equals(client))
-                    return player;
-                else if (player.target.Equals(client))
-                    return player;
+                foreach (var player in DuelList)
+                {
+                    if (player.user.Equals(client))
+                        return player;
+                    else if (player.target.Equals(client))
+                        return player;
+                }
             }
 
             return null;
@@ -139,17 +148,20 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
 
         public static Points GetPlayer(CArgumentClient client)
         {
-            foreach (var player in PlayerList)
+            lock (PlayerList)
             {
-                if (player.GetUser().Equals(client.GetUsername()))
+                foreach (var player in PlayerList)
                 {
-                    return player;
+                    if (player.GetUser().Equals(client.GetUsername()))
+                    {
+                        return player;
+                    }
                 }
-            }
 
-            Points info = new Points(client.GetUsername(), Config.Read(100, "StarterPoints", "PointSystem"), 0);
-            PlayerList.Add(info);
-            return info;
+                Points info = new Points(client.GetUsername(), Config.Read(100, "StarterPoints", "PointSystem"), 0);
+                PlayerList.Add(info);
+                return info;
+            }
         }
 
         public static void RemoveUser(int id)
@@ -193,19 +205,22 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         // returns null if non existant without creating a new entry
         public static Points GetPlayer(string client, bool create = true)
         {
-            foreach (var player in PlayerList)
+            lock (PlayerList)
             {
-                if (player.GetUser().Equals(client))
+                foreach (var player in PlayerList)
                 {
-                    return player;
+                    if (player.GetUser().Equals(client))
+                    {
+                        return player;
+                    }
                 }
-            }
 
-            if (create)
-            {
-                Points info = new Points(client, Config.Read(100, "StarterPoints", "PointSystem"), 0);
-                PlayerList.Add(info);
-                return info;
+                if (create)
+                {
+                    Points info = new Points(client, Config.Read(100, "StarterPoints", "PointSystem"), 0);
+                    PlayerList.Add(info);
+                    return info;
+                }
             }
 
             return null;
@@ -513,7 +528,16 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                     return;
                 }
 
-                DuelList.Add(new Duel(client.GetUsername(), arg1, amount));
+                if (amount > player.GetPoints())
+                {
+                    Program.Bot.SendChatMessage(client.GetDisplayname() + ", you do not have enough %points% for that boyo.");
+                    return;
+                }
+
+                lock (DuelList)
+                {
+                    DuelList.Add(new Duel(client.GetUsername(), arg1, amount));
+                }
                 Program.Bot.SendChatMessage(client.GetDisplayname() + ", has challenged " + arg1 + ". " + arg1 + ", write !accept to accept the duel challenge, or !decline to decline the challenge.");
             }
             else
@@ -524,7 +548,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         {
             Points player = GetPlayer(client);
             Duel duel = IsDuelPlayer(client.GetUsername());
-            if (duel == null)
+            if (duel == null || !duel.target.Equals(client.GetUsername()))
             {
                 Program.Bot.SendChatMessage(client.GetDisplayname() + ", you are not being challenged to a duel.");
                 return;
@@ -551,7 +575,10 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             }
 
             Program.Bot.SendChatMessage(duel.user + ", " + duel.target + " has declined your duel offer.");
-            DuelList.Remove(duel);
+            lock (DuelList)
+            {
+                DuelList.Remove(duel);
+            }
         }
 
         public static void CheckDuels()
@@ -605,7 +632,10 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                 GivePoints(duel.target, duel.points);
                 RemovePoints(duel.user, duel.points);
             }
-            DuelList.Remove(duel);
+            lock (DuelList)
+            {
+                DuelList.Remove(duel);
+            }
         }
 
         private static void Thread_Timer()
@@ -629,9 +659,9 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                                 }
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-
+                            Program.PrintToConsole(true, "[PointSystem] Failed to give the time points: " + ex.Message);
                         }
                     }
                 }
@@ -645,20 +675,23 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             {
                 if (IsEnabled())
                 {
-                    for (int i = 0; i < DuelList.Count; ++i)
+                    lock (DuelList)
                     {
-                        var duel = DuelList[i];
-                        TimeSpan ts = DateTime.Now - duel.time;
-                        if (ts.TotalSeconds > Config.Read(20, "DuelWaitTimer", "PointSystem") && duel.accepted < Duel.DuelState.State_Accepted) // time has passed and user has not accepted
+                        for (int i = 0; i < DuelList.Count; ++i)
                         {
-                            Program.Bot.SendChatMessage(duel.target + " failed to accept " + duel.user + " duel challenge.");
-                            DuelList.RemoveAt(i);
-                        }
-                        else if (duel.accepted == Duel.DuelState.State_Accepted) // else if user accepted, put him in duel state!
-                        {
-                            duel.accepted = Duel.DuelState.State_Duel;
-                            var duelThread = new Thread(() => Thread_DuelFight(duel));
-                            duelThread.Start();
+                            var duel = DuelList[i];
+                            TimeSpan ts = DateTime.Now - duel.time;
+                            if (ts.TotalSeconds > Config.Read(20, "DuelWaitTimer", "PointSystem") && duel.accepted < Duel.DuelState.State_Accepted) // time has passed and user has not accepted
+                            {
+                                Program.Bot.SendChatMessage(duel.target + " failed to accept " + duel.user + " duel challenge.");
+                                DuelList.RemoveAt(i--);
+                            }
+                            else if (duel.accepted == Duel.DuelState.State_Accepted) // else if user accepted, put him in duel state!
+                            {
+                                duel.accepted = Duel.DuelState.State_Duel;
+                                var duelThread = new Thread(() => Thread_DuelFight(duel));
+                                duelThread.Start();
+                            }
                         }
                     }
                 }

@@ -453,8 +453,8 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             /* Give some time before accepting ppl into the fight */
             Thread.Sleep(Config.Read(60000, "BossFightDelay", "PointSystem"));
             // Joining stays open for the fight delay (60000 ms passed with BossFightDelay) after
-            // the first !boss. From here BeginBossFight ignores new joins, while buff and debuff
-            // commands still check only membership.
+            // the first !boss. From here BeginBossFight ignores new joins, and the buff and debuff
+            // commands are ignored too, as the fight no longer reads them.
             RefuseJoining = true;
             Program.Bot.SendChatMessage("The boss raid against " + GetBossType().GetBossName() + " has begun...");
             Thread.Sleep(3000);
@@ -589,7 +589,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                 case 2: case 3: return "Easy+";
                 case 4: case 5: return "Normal";
                 case 6: case 7: return "Normal+";
-                case 9: case 10: return "Hard";
+                case 8: case 9: case 10: return "Hard";
                 case 11: case 12: return "Hard+";
                 case 13: case 14: return "Extreme";
                 case 15: case 16: case 17: return "Extreme+";
@@ -709,7 +709,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         public void ClientWantsBuff(CArgumentClient client, CArguments args)
         {
             Points p = Base.GetPlayer(client);
-            if (p == null)
+            if (p == null || RefuseJoining == true)
             {
                 return;
             }
@@ -778,7 +778,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         public void BossGetsDebuffed(CArgumentClient client)
         {
             Points p = Base.GetPlayer(client);
-            if (p == null)
+            if (p == null || RefuseJoining == true)
             {
                 return;
             }
