@@ -1425,7 +1425,7 @@ namespace AllaVia.Services
                 try
                 {
                     var cookieData = req.Cookies["userdata"];
-                    if (cookieData != null && HasValidSession(req, cookieData.Value))
+                    if (cookieData != null && IsUserLoggedIn(cookieData.Value, req.RemoteEndPoint.Address.ToString()) && HasValidSession(req, cookieData.Value))
                     {
                         loggedInUser = GetUser(cookieData.Value);
                     }
