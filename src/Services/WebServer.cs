@@ -1410,6 +1410,7 @@ namespace AllaVia.Services
                 WebServer.AutoLogoutUsers();
 
                 HttpListenerRequest req = ctx.Request;
+                string clientAddress = req.RemoteEndPoint.Address.ToString();
                 HttpListenerResponse resp = ctx.Response;
                 resp.ContentType = "gzip,deflate,sdch";
 
@@ -1425,7 +1426,7 @@ namespace AllaVia.Services
                 try
                 {
                     var cookieData = req.Cookies["userdata"];
-                    if (cookieData != null && IsUserLoggedIn(cookieData.Value, req.RemoteEndPoint.Address.ToString()) && HasValidSession(req, cookieData.Value))
+                    if (cookieData != null && IsUserLoggedIn(cookieData.Value, clientAddress) && HasValidSession(req, cookieData.Value))
                     {
                         loggedInUser = GetUser(cookieData.Value);
                     }
@@ -1481,7 +1482,7 @@ namespace AllaVia.Services
                             if (username_exist && password_match)
                             {
                                 loginsearch.IsLoggedIn = true;
-                                loginsearch.hostlocation = req.RemoteEndPoint.Address.ToString();
+                                loginsearch.hostlocation = clientAddress;
                                 loginsearch.LastOnline = DateTime.Now;
 
                                 Cookie cookie = new Cookie("userdata", login_username);
@@ -1517,7 +1518,7 @@ namespace AllaVia.Services
                     Cookie cookieInfo = req.Cookies["userdata"];
                     if (cookieInfo != null)
                     {
-                        if (IsUserLoggedIn(cookieInfo.Value, req.RemoteEndPoint.Address.ToString()) && HasValidSession(req, cookieInfo.Value))
+                        if (IsUserLoggedIn(cookieInfo.Value, clientAddress) && HasValidSession(req, cookieInfo.Value))
                         {
                             logged_in = true;
                         }
@@ -1562,11 +1563,11 @@ namespace AllaVia.Services
                     var cookieInfo = req.Cookies["userdata"];
                     if (cookieInfo != null)
                     {
-                        if (IsUserLoggedIn(cookieInfo.Value, req.RemoteEndPoint.Address.ToString()) && HasValidSession(req, cookieInfo.Value))
+                        if (IsUserLoggedIn(cookieInfo.Value, clientAddress) && HasValidSession(req, cookieInfo.Value))
                         {
                             LoggedInUser User = GetUser(cookieInfo.Value);
                             User.IsLoggedIn = true;
-                            User.hostlocation = req.RemoteEndPoint.Address.ToString();
+                            User.hostlocation = clientAddress;
                             User.LastOnline = DateTime.Now;
 
                             Cookie cookie = cookieInfo;
@@ -1613,7 +1614,7 @@ namespace AllaVia.Services
                 byte[] buf = null;
 
                 // Read file, only from inside the web folder
-                bool inWebFolder = Path.GetFullPath(filePath).StartsWith(Path.GetFullPath(FileSystem.GetBaseRoot() + "Web") + Path.DirectorySeparatorChar);
+                bool inWebFolder = Path.GetFullPath(filePath).StartsWith(Path.GetFullPath(FileSystem.GetWebFolder()));
                 if (inWebFolder && File.Exists(filePath))
                 {
                     buf = File.ReadAllBytes(filePath);

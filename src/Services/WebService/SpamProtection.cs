@@ -68,8 +68,8 @@ namespace AllaVia.Services.WebService
 
         public static void CallPostFunction(string path, WebServer.LoggedInUser user, string post, HttpListenerRequest req)
         {
-            // Only for signed-in users
-            if (user == null || !WebServer.IsUserLoggedIn(user.username, req.RemoteEndPoint.Address.ToString()))
+            // Only for signed-in users; the web server hands on no user otherwise
+            if (user == null)
                 return;
 
             try
