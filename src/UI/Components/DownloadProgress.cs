@@ -57,19 +57,16 @@ namespace AllaVia.UI.Components
             // val all at 150.
             set
             {
-                bool flag = value < 0;
-                if (flag)
+                if (value < 0)
                 {
                     value = 0;
                 }
-                bool flag2 = value > this.max;
-                if (flag2)
+                if (value > this.max)
                 {
                     this.max = value;
                 }
                 this.min = value;
-                bool flag3 = this.val < this.min;
-                if (flag3)
+                if (this.val < this.min)
                 {
                     this.val = this.min;
                 }
@@ -88,14 +85,12 @@ namespace AllaVia.UI.Components
             // down with it, so Maximum = -5 with min 0 leaves both at -5.
             set
             {
-                bool flag = value < this.min;
-                if (flag)
+                if (value < this.min)
                 {
                     this.min = value;
                 }
                 this.max = value;
-                bool flag2 = this.val > this.max;
-                if (flag2)
+                if (this.val > this.max)
                 {
                     this.val = this.max;
                 }
@@ -114,16 +109,14 @@ namespace AllaVia.UI.Components
             // filled widths is invalidated, not the whole control.
             set
             {
-                int num = this.val;
-                bool flag = value < this.min;
-                if (flag)
+                int oldValue = this.val;
+                if (value < this.min)
                 {
                     this.val = this.min;
                 }
                 else
                 {
-                    bool flag2 = value > this.max;
-                    if (flag2)
+                    if (value > this.max)
                     {
                         this.val = this.max;
                     }
@@ -132,31 +125,30 @@ namespace AllaVia.UI.Components
                         this.val = value;
                     }
                 }
-                Rectangle clientRectangle = base.ClientRectangle;
-                Rectangle clientRectangle2 = base.ClientRectangle;
+                Rectangle newFill = base.ClientRectangle;
+                Rectangle oldFill = base.ClientRectangle;
                 // These are the new and old fill fractions. Example: width 300 with min 0 and max
                 // 100, when val moves from 40 to 70, the widths become 210 and 120.
-                float num2 = this.max == this.min ? 1f : (float)(this.val - this.min) / (float)(this.max - this.min);
-                float num3 = this.max == this.min ? 1f : (float)(num - this.min) / (float)(this.max - this.min);
-                clientRectangle.Width = (int)((float)clientRectangle.Width * num2);
-                clientRectangle2.Width = (int)((float)clientRectangle2.Width * num3);
-                Rectangle rectangle = default(Rectangle);
+                float fraction = this.max == this.min ? 1f : (float)(this.val - this.min) / (this.max - this.min);
+                float oldFraction = this.max == this.min ? 1f : (float)(oldValue - this.min) / (this.max - this.min);
+                newFill.Width = (int)(newFill.Width * fraction);
+                oldFill.Width = (int)(oldFill.Width * oldFraction);
+                Rectangle strip = default(Rectangle);
                 // The strip always starts at the narrower of the two widths, whether the value
                 // grew or shrank. In the example above, X = 120 and Width = 90, and the strip
                 // spans the full height from Y 0.
-                bool flag3 = clientRectangle.Width > clientRectangle2.Width;
-                if (flag3)
+                if (newFill.Width > oldFill.Width)
                 {
-                    rectangle.X = clientRectangle2.Size.Width;
-                    rectangle.Width = clientRectangle.Width - clientRectangle2.Width;
+                    strip.X = oldFill.Size.Width;
+                    strip.Width = newFill.Width - oldFill.Width;
                 }
                 else
                 {
-                    rectangle.X = clientRectangle.Size.Width;
-                    rectangle.Width = clientRectangle2.Width - clientRectangle.Width;
+                    strip.X = newFill.Size.Width;
+                    strip.Width = oldFill.Width - newFill.Width;
                 }
-                rectangle.Height = base.Height;
-                base.Invalidate(rectangle);
+                strip.Height = base.Height;
+                base.Invalidate(strip);
             }
         }
 
@@ -277,29 +269,26 @@ namespace AllaVia.UI.Components
         /// </summary>
         private void DrawBar_Blocks(Graphics g, SolidBrush brush, Rectangle block, int progressbar_wide)
         {
-            int num = 0;
-            int num2 = 0;
+            int step = 0;
+            int blocks = 0;
             for (int i = 0; i < progressbar_wide; i++)
             {
                 // Only every 13th iteration places a block. The counter starts at 0 and is tested
                 // before it is incremented, so the first block is placed on iteration 13.
-                bool flag = num == 13;
-                if (flag)
+                if (step == 13)
                 {
-                    int num3 = block.X + 4 + this.blockwidth;
-                    bool flag2 = num3 > progressbar_wide;
-                    if (flag2)
+                    int nextX = block.X + 4 + this.blockwidth;
+                    if (nextX > progressbar_wide)
                     {
                         break;
                     }
-                    bool flag3 = this.xpblocks;
-                    if (flag3)
+                    if (this.xpblocks)
                     {
                         Rectangle rectangle = block;
                         // The block is drawn as two half-height gradients, highlight to bar colour
                         // and then back, which makes the middle the darkest part. With a 33-row
                         // block, each half is 16 rows tall and the last row is left unpainted.
-                        rectangle.Height = (int)((float)block.Height * 0.5);
+                        rectangle.Height = (int)(block.Height * 0.5);
                         using (Brush brush2 = new System.Drawing.Drawing2D.LinearGradientBrush(rectangle, this.XPBlockHighlight, this.BarColor, 90f))
                         {
                             g.FillRectangle(brush2, rectangle);
@@ -314,20 +303,19 @@ namespace AllaVia.UI.Components
                     {
                         g.FillRectangle(brush, block);
                     }
-                    block.X = num3;
-                    num = 0;
-                    num2++;
+                    block.X = nextX;
+                    step = 0;
+                    blocks++;
                 }
-                num++;
+                step++;
             }
             // If the number of drawn blocks changes, updateblocks is set again so that timer1_Tick
             // repaints once more. Repainting stops once the count is stable.
-            bool flag4 = num2 != this._blocks;
-            if (flag4)
+            if (blocks != this._blocks)
             {
                 this.updateblocks = true;
             }
-            this._blocks = num2;
+            this._blocks = blocks;
         }
 
         /// <summary>
@@ -338,7 +326,7 @@ namespace AllaVia.UI.Components
         {
             Rectangle clientRectangle = base.ClientRectangle;
             clientRectangle.Y = 2;
-            clientRectangle.Height = (int)((float)clientRectangle.Height * 0.8);
+            clientRectangle.Height = (int)(clientRectangle.Height * 0.8);
             g.FillRectangle(brush, clientRectangle);
             this.DrawVistaLikeOverlay(g, rect);
         }
@@ -351,17 +339,16 @@ namespace AllaVia.UI.Components
         private void DrawBar_Marquee(Graphics g, SolidBrush brush, Rectangle rect)
         {
             int width = rect.Width;
-            int num = (int)((float)rect.Width * 0.5);
-            bool flag = this.pos > width;
-            if (flag)
+            int half = (int)(rect.Width * 0.5);
+            if (this.pos > width)
             {
-                this.pos = 0 - (rect.Width + num);
+                this.pos = -(rect.Width + half);
             }
             Rectangle clientRectangle = base.ClientRectangle;
-            clientRectangle.Width = num;
+            clientRectangle.Width = half;
             clientRectangle.X = this.pos;
             clientRectangle.Y = 2;
-            clientRectangle.Height = (int)((float)clientRectangle.Height * 0.8);
+            clientRectangle.Height = (int)(clientRectangle.Height * 0.8);
             g.FillRectangle(brush, clientRectangle);
         }
 
@@ -376,30 +363,25 @@ namespace AllaVia.UI.Components
         {
             int width = rect.Width;
             Rectangle clientRectangle = base.ClientRectangle;
-            int num = (int)((float)clientRectangle.Width * 0.5);
-            bool flag = this.vispos > width;
-            if (flag)
+            int half = (int)(clientRectangle.Width * 0.5);
+            if (this.vispos > width)
             {
-                this.vispos = 0 - (rect.Width + num * 2);
+                this.vispos = -(rect.Width + half * 2);
             }
-            clientRectangle.Width = num;
+            clientRectangle.Width = half;
             clientRectangle.X = this.vispos;
             clientRectangle.Y = 2;
-            clientRectangle.Height = (int)((float)clientRectangle.Height * 0.8);
-            bool flag2 = clientRectangle.X > width;
-            if (!flag2)
+            clientRectangle.Height = (int)(clientRectangle.Height * 0.8);
+            if (clientRectangle.X <= width)
             {
-                int num2 = clientRectangle.X + clientRectangle.Width;
+                int right = clientRectangle.X + clientRectangle.Width;
                 // Trimming to width - X never makes the width negative, because X is already known
                 // to be at most width here.
-                bool flag3 = num2 > width;
-                if (flag3)
+                if (right > width)
                 {
-                    int num3 = num2 - width;
-                    clientRectangle.Width -= num3;
+                    clientRectangle.Width -= right - width;
                 }
-                bool flag4 = clientRectangle.Width > 0;
-                if (flag4)
+                if (clientRectangle.Width > 0)
                 {
                     using (Brush brush = new System.Drawing.Drawing2D.LinearGradientBrush(clientRectangle, Color.Transparent, this.BarVistaHighlight, 0f))
                     {
@@ -410,18 +392,14 @@ namespace AllaVia.UI.Components
                 // first half was trimmed to reach width, the second ends up with width 0 and is
                 // skipped.
                 clientRectangle.X += clientRectangle.Width;
-                bool flag5 = clientRectangle.X > width;
-                if (!flag5)
+                if (clientRectangle.X <= width)
                 {
-                    num2 = clientRectangle.X + clientRectangle.Width;
-                    bool flag6 = num2 > width;
-                    if (flag6)
+                    right = clientRectangle.X + clientRectangle.Width;
+                    if (right > width)
                     {
-                        int num4 = num2 - width;
-                        clientRectangle.Width -= num4;
+                        clientRectangle.Width -= right - width;
                     }
-                    bool flag7 = clientRectangle.Width == 0;
-                    if (!flag7)
+                    if (clientRectangle.Width != 0)
                     {
                         using (Brush brush2 = new System.Drawing.Drawing2D.LinearGradientBrush(clientRectangle, Color.Transparent, this.BarVistaHighlight, 180f))
                         {
@@ -439,21 +417,19 @@ namespace AllaVia.UI.Components
         /// </summary>
         private void DrawProgerssBar(Graphics g, SolidBrush brush)
         {
-            float num = this.max == this.min ? 1f : (float)(this.val - this.min) / (float)(this.max - this.min);
+            float fraction = this.max == this.min ? 1f : (float)(this.val - this.min) / (this.max - this.min);
             Rectangle clientRectangle = base.ClientRectangle;
             clientRectangle.Y = 2;
-            clientRectangle.Width = (int)((float)clientRectangle.Width * num);
-            clientRectangle.Height = (int)((float)clientRectangle.Height * 0.8);
+            clientRectangle.Width = (int)(clientRectangle.Width * fraction);
+            clientRectangle.Height = (int)(clientRectangle.Height * 0.8);
             ProgressBarStyle barStyle = this.BarStyle;
-            ProgressBarStyle progressBarStyle = barStyle;
-            if (progressBarStyle != ProgressBarStyle.Blocks)
+            if (barStyle != ProgressBarStyle.Blocks)
             {
-                if (progressBarStyle != ProgressBarStyle.Continuous)
+                if (barStyle != ProgressBarStyle.Continuous)
                 {
-                    if (progressBarStyle == ProgressBarStyle.Marquee)
+                    if (barStyle == ProgressBarStyle.Marquee)
                     {
-                        bool flag = this.vistabarstyle;
-                        if (flag)
+                        if (this.vistabarstyle)
                         {
                             this.DrawBar_MarqueeVista(g, brush, base.ClientRectangle);
                         }
@@ -466,8 +442,7 @@ namespace AllaVia.UI.Components
                 else
                 {
                     g.FillRectangle(brush, clientRectangle);
-                    bool flag2 = this.vistabarstyle;
-                    if (flag2)
+                    if (this.vistabarstyle)
                     {
                         this.DrawVistaLikeOverlay(g, clientRectangle);
                     }
@@ -475,29 +450,29 @@ namespace AllaVia.UI.Components
             }
             else
             {
-                Rectangle clientRectangle2 = base.ClientRectangle;
-                clientRectangle2.Width = this.blockwidth;
+                Rectangle block = base.ClientRectangle;
+                block.Width = this.blockwidth;
                 // Blocks start 4 pixels in from the left. The filled width, not the full width, is
                 // passed as the limit.
-                clientRectangle2.X = 4;
-                clientRectangle2.Y = 2;
-                clientRectangle2.Height = (int)((float)clientRectangle2.Height * 0.8);
-                this.DrawBar_Blocks(g, brush, clientRectangle2, clientRectangle.Width);
+                block.X = 4;
+                block.Y = 2;
+                block.Height = (int)(block.Height * 0.8);
+                this.DrawBar_Blocks(g, brush, block, clientRectangle.Width);
             }
         }
 
         /// <summary>
-        /// num is the pen width, 1, so the right and bottom lines land on the last column and row
-        /// inside the client area. Dark gray top and left lines with white bottom and right lines
+        /// The pen width is 1, so the right and bottom lines land on the last column and row inside
+        /// the client area. Dark gray top and left lines with white bottom and right lines
         /// give a sunken edge.
         /// </summary>
         private void Draw3DBorder(Graphics g)
         {
-            int num = (int)Pens.White.Width;
-            g.DrawLine(Pens.DarkGray, new Point(base.ClientRectangle.Left, base.ClientRectangle.Top), new Point(base.ClientRectangle.Width - num, base.ClientRectangle.Top));
-            g.DrawLine(Pens.DarkGray, new Point(base.ClientRectangle.Left, base.ClientRectangle.Top), new Point(base.ClientRectangle.Left, base.ClientRectangle.Height - num));
-            g.DrawLine(Pens.White, new Point(base.ClientRectangle.Left, base.ClientRectangle.Height - num), new Point(base.ClientRectangle.Width - num, base.ClientRectangle.Height - num));
-            g.DrawLine(Pens.White, new Point(base.ClientRectangle.Width - num, base.ClientRectangle.Top), new Point(base.ClientRectangle.Width - num, base.ClientRectangle.Height - num));
+            int penWidth = (int)Pens.White.Width;
+            g.DrawLine(Pens.DarkGray, new Point(base.ClientRectangle.Left, base.ClientRectangle.Top), new Point(base.ClientRectangle.Width - penWidth, base.ClientRectangle.Top));
+            g.DrawLine(Pens.DarkGray, new Point(base.ClientRectangle.Left, base.ClientRectangle.Top), new Point(base.ClientRectangle.Left, base.ClientRectangle.Height - penWidth));
+            g.DrawLine(Pens.White, new Point(base.ClientRectangle.Left, base.ClientRectangle.Height - penWidth), new Point(base.ClientRectangle.Width - penWidth, base.ClientRectangle.Height - penWidth));
+            g.DrawLine(Pens.White, new Point(base.ClientRectangle.Width - penWidth, base.ClientRectangle.Top), new Point(base.ClientRectangle.Width - penWidth, base.ClientRectangle.Height - penWidth));
         }
 
         /// <summary>
@@ -522,12 +497,10 @@ namespace AllaVia.UI.Components
         {
             this.pos += 20;
             this.vispos += 20;
-            ProgressBarStyle barStyle = this.BarStyle;
-            switch (barStyle)
+            switch (this.BarStyle)
             {
                 case ProgressBarStyle.Blocks:
-                    bool flag = this.updateblocks;
-                    if (flag)
+                    if (this.updateblocks)
                     {
                         this.updateblocks = false;
                         this.InvalidateProgressBar();
@@ -549,8 +522,7 @@ namespace AllaVia.UI.Components
         protected override void Dispose(bool disposing)
         {
             // components is disposed only on explicit disposal, and only when it is non-null.
-            bool flag = disposing && this.components != null;
-            if (flag)
+            if (disposing && this.components != null)
             {
                 this.components.Dispose();
             }
