@@ -28,10 +28,10 @@ namespace AllaVia.Services.WebService
         {
             for (int i = 0; i < diffarrays.Length; i++)
             {
-                var arr = diffarrays[i];
-                if (level <= arr.index)
+                var entry = diffarrays[i];
+                if (level <= entry.index)
                 {
-                    return arr.value;
+                    return entry.value;
                 }
             }
 
@@ -59,8 +59,7 @@ namespace AllaVia.Services.WebService
                         {
                             result = "0";
                         }
-                        int varresult = int.Parse(result);
-                        Config.Write(config_value, varresult.ToString(), config_section);
+                        Config.Write(config_value, int.Parse(result).ToString(), config_section);
                         break;
                     case ApplyConfigType.Bool:
                         if (result.Equals("on"))
@@ -71,8 +70,7 @@ namespace AllaVia.Services.WebService
                         {
                             result = "false";
                         }
-                        bool varresult2 = bool.Parse(result);
-                        Config.Write(config_value, varresult2.ToString(), config_section);
+                        Config.Write(config_value, bool.Parse(result).ToString(), config_section);
                         break;
                 }
             }
@@ -158,9 +156,9 @@ namespace AllaVia.Services.WebService
                     string[] post_array = post.Split('&');
 
                     WebServer.GetPostInformation(post_array, "id", out string result);
-                    var varresult = int.Parse(result);
+                    var id = int.Parse(result);
 
-                    Chat.Commands.PointSystem.RaidSystem.BossType boss = Boss.UpdateBoss(varresult);
+                    Chat.Commands.PointSystem.RaidSystem.BossType boss = Boss.GetOrAddBoss(id);
 
                     if (WebServer.GrabPostInformation(post_array, "name", out result))
                     {
@@ -211,7 +209,7 @@ namespace AllaVia.Services.WebService
                             log = " No changes made.";
                         }
 
-                        if (varresult > -1)
+                        if (id > -1)
                         {
                             AuditLog.Write(user.username, "Raid Boss", "Updated <b>" + prev_name + "</b>" + log);
                         }
@@ -786,15 +784,15 @@ namespace AllaVia.Services.WebService
 
                 for (int i = 0; i < diffarrays.Length; i++)
                 {
-                    var arr = diffarrays[i];
+                    var entry = diffarrays[i];
                     string selected = "";
-                    if (diff <= arr.index && diff > -1 && !puttedSelected)
+                    if (diff <= entry.index && diff > -1 && !puttedSelected)
                     {
                         puttedSelected = true;
                         selected = " selected";
                     }
 
-                    str += string.Format("<option value=\"{0}\"{1}>{2}</option>", arr.index, selected, arr.value);
+                    str += string.Format("<option value=\"{0}\"{1}>{2}</option>", entry.index, selected, entry.value);
                 }
 
                 ReplaceString(ref utfString, "%ps_boss_edit_diff%", str);

@@ -99,10 +99,10 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             InvalidBuff.cmd = "";
         }
         /// <summary>
-        /// Updates the boss of this instance.
+        /// Returns the boss to edit: the one at id, or a generic boss added for it.
         /// </summary>
         /// <param name="id">The identifier.</param>
-        public static BossType UpdateBoss(int id)
+        public static BossType GetOrAddBoss(int id)
         {
             // An id out of range makes the indexer throw, which is swallowed; a generic boss with
             // difficulty 0 and 100 points is then appended and returned, so the list grows by one
@@ -395,7 +395,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         }
 
         /// <summary>
-        /// Threads the threat.
+        /// Waits out the threat delay, then spawns the next boss and announces it.
         /// </summary>
         private static void Thread_NextThreat()
         {
@@ -446,7 +446,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             RaidBoss.BossDebuff = 0.0f;
         }
         /// <summary>
-        /// Threads the fight.
+        /// Closes joining after the fight delay, then fights the boss and shares out the reward.
         /// </summary>
         private static void Thread_Fight()
         {
@@ -461,31 +461,31 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             Program.Bot.SendChatMessage("The fight becomes quite fierce...");
             Thread.Sleep(Utils.Math.Random(1500, 2500));
             /* Calculate chance */
-            float attackers = (float)Attackers.Count();
-            float diffi = (float)GetBossType().GetDifficulty();
+            float attackerCount = Attackers.Count();
+            float difficulty = GetBossType().GetDifficulty();
             // Win chance as a percentage is attackers per point of difficulty times 100, plus the
             // boss debuff: 3 attackers against difficulty 2 give 150, and two debuffs add 1.0 for
             // 151. Float division by zero gives infinity rather than an exception.
-            float c = ((attackers / diffi) * 100);
-            c += RaidBoss.BossDebuff;
+            float winChance = ((attackerCount / difficulty) * 100);
+            winChance += RaidBoss.BossDebuff;
             bool bDied = false;
 
-            // Walks the attackers in join order. Each buff's attack is added to c before that
-            // attacker rolls, so later attackers roll with the attack of everyone before them,
-            // while an attacker's own defence counts only for their own roll. Example: with c at
-            // 150, a first attacker holding Damage (+15) rolls at 165, and a second holding
-            // Defence (+15 def) rolls at 180.
+            // Walks the attackers in join order. Each buff's attack is added to winChance before
+            // that attacker rolls, so later attackers roll with the attack of everyone before them,
+            // while an attacker's own defence counts only for their own roll. Example: with
+            // winChance at 150, a first attacker holding Damage (+15) rolls at 165, and a second
+            // holding Defence (+15 def) rolls at 180.
             for (int i = 0; i < Attackers.Count; i++)
             {
-                PlayerAttacker attack = Attackers[i];
-                if (string.IsNullOrEmpty(attack.Buff.cmd) == false)
+                PlayerAttacker attacker = Attackers[i];
+                if (string.IsNullOrEmpty(attacker.Buff.cmd) == false)
                 {
-                    c += (float)attack.Buff.attack;
+                    winChance += attacker.Buff.attack;
                 }
-                float att = c;
-                if (string.IsNullOrEmpty(attack.Buff.cmd) == false)
+                float survivalChance = winChance;
+                if (string.IsNullOrEmpty(attacker.Buff.cmd) == false)
                 {
-                    att += (float)attack.Buff.def;
+                    survivalChance += attacker.Buff.def;
                 }
 
                 // The last remaining attacker never rolls, so a fight always ends with at least
@@ -495,7 +495,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                     break;
                 }
 
-                if (Utils.Math.HasRandomPercentage(att) == false)
+                if (Utils.Math.HasRandomPercentage(survivalChance) == false)
                 {
                     /* Boss killed player. */
                     Attackers.RemoveAt(i);
@@ -507,10 +507,10 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             }
             Program.Bot.SendChatMessage("The results of the battle are in...");
             Thread.Sleep(1500);
-            Program.PrintToConsole(false, ">> Boss Wincance: " + c + "%");
-            // The final win roll uses c with every attack added; deaths during the survival rolls
-            // do not lower it.
-            if (Utils.Math.HasRandomPercentage(c) == true)
+            Program.PrintToConsole(false, ">> Boss Wincance: " + winChance + "%");
+            // The final win roll uses winChance with every attack added; deaths during the
+            // survival rolls do not lower it.
+            if (Utils.Math.HasRandomPercentage(winChance) == true)
             {
                 /* Boss defeated, increase level */
                 if (bDied == true)
@@ -532,13 +532,13 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                     /* Display win text */
                     string WinString = "";
                     int x = 0;
-                    foreach (PlayerAttacker attack in Attackers)
+                    foreach (PlayerAttacker attacker in Attackers)
                     {
                         if (x > 0)
                         {
                             WinString += ", ";
                         }
-                        WinString += string.Format("{0} [{1}]", attack.Name, pointGain);
+                        WinString += string.Format("{0} [{1}]", attacker.Name, pointGain);
                         x++;
                     }
                     // The loot list shows the unmodified share; the modifier is applied only when
@@ -547,17 +547,17 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
 
                     Thread.Sleep(1000);
 
-                    foreach (PlayerAttacker attack in Attackers)
+                    foreach (PlayerAttacker attacker in Attackers)
                     {
-                        float point = (float)pointGain;
-                        if (string.IsNullOrEmpty(attack.Buff.cmd) == false)
+                        float point = pointGain;
+                        if (string.IsNullOrEmpty(attacker.Buff.cmd) == false)
                         {
                             // The reward modifier scales the share and the int cast truncates it:
                             // 83 with Daredevil (2.0) gives 166, and with Holy Smite (0.1) gives
                             // 8.
-                            point *= attack.Buff.reward_modifier;
+                            point *= attacker.Buff.reward_modifier;
                         }
-                        Base.GivePoints(attack.Name, (int)point);
+                        Base.GivePoints(attacker.Name, (int)point);
                     }
 
                     Thread.Sleep(3000);
@@ -576,7 +576,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         }
 
         /// <summary>
-        /// Bosses the difficulty string.
+        /// Names the current boss's difficulty.
         /// </summary>
         /// <returns></returns>
         private static string BossDifficultyString()
@@ -598,7 +598,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         }
 
         /// <summary>
-        /// Threads the buff information.
+        /// Prints a buff's attack, defence and reward modifier, a second apart.
         /// </summary>
         private static void Thread_ShowBuffInfo(PlayerBuffs buff)
         {
@@ -626,8 +626,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             // Shown only when the modifier differs from 1.0, as a percentage, so 0.5 prints 50%.
             if (buff.reward_modifier != 1.0f)
             {
-                float v = buff.reward_modifier * 100.0f;
-                Program.Bot.SendChatMessage(string.Format("%points% Modifier: {0}%", v));
+                Program.Bot.SendChatMessage(string.Format("%points% Modifier: {0}%", buff.reward_modifier * 100.0f));
             }
         }
         /// <summary>
@@ -644,8 +643,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             }
             // Starts from the no-buff marker; if no command matches, buff.cmd stays empty and the
             // invalid-buff reply is sent.
-            PlayerBuffs invalid = InvalidBuff;
-            PlayerBuffs buff = invalid;
+            PlayerBuffs buff = InvalidBuff;
             string arg = args.GetArg(1);
             if (arg.Equals("") == true)
             {
@@ -702,7 +700,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             Program.Bot.SendChatMessage(client.GetDisplayname() + ", Here are the available buffs: " + buffList);
         }
         /// <summary>
-        /// Clients the wants buff.
+        /// Buys the buff that !buff names for the client.
         /// </summary>
         /// <param name="client">The client.</param>
         /// <param name="args">The arguments.</param>
@@ -713,8 +711,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             {
                 return;
             }
-            PlayerBuffs invalid = InvalidBuff;
-            PlayerBuffs buff = invalid;
+            PlayerBuffs buff = InvalidBuff;
             string arg = args.GetArg(1);
             if (arg.Equals("") == true)
             {
@@ -772,7 +769,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             Program.Bot.SendChatMessage(client.GetDisplayname() + string.Format(", spent {0} amount of %points% for {1}.", buff.price, buff.name));
         }
         /// <summary>
-        /// Bosses the gets debuffed.
+        /// Debuffs the boss for 500 points, once per attacker and fight.
         /// </summary>
         /// <param name="client">The client.</param>
         public void BossGetsDebuffed(CArgumentClient client)
@@ -810,7 +807,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                 Program.Bot.SendChatMessage(client.GetDisplayname() + ", you need to join the boss raid to debuff the boss.");
                 return;
             }
-            // Each debuff adds half a percentage point to the win chance c in Thread_Fight, so
+            // Each debuff adds half a percentage point to winChance in Thread_Fight, so
             // four debuffs add 2; CalculateNewBoss and the loop's post-fight reset set it back to
             // zero.
             RaidBoss.BossDebuff += 0.5f;
@@ -846,9 +843,9 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             if (RaidBoss.CurrentBossIndex == -1)
             {
                 TimeSpan timeSinceLastBoss = DateTime.Now - LastBossFight;
-                int v = Config.Read(600, "BossWait", "PointSystem");
+                int bossWait = Config.Read(600, "BossWait", "PointSystem");
                 int seconds = (int)timeSinceLastBoss.TotalSeconds;
-                TimeSpan diff = TimeSpan.FromSeconds(v - seconds);
+                TimeSpan diff = TimeSpan.FromSeconds(bossWait - seconds);
                 string strTime = string.Format("{0} Minute(s) and {1} Second(s)", diff.Minutes, diff.Seconds);
                 if (diff.Minutes <= 0)
                 {
