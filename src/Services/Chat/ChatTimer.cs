@@ -49,11 +49,11 @@ namespace AllaVia.Services.Chat
             {
                 if (!i.Equals("") && !i.StartsWith("//"))
                 {
-                    string[] h = i.Split(';');
+                    string[] tokens = i.Split(';');
                     int delay = 30; // 30 seconds (default)
-                    if(h.Length > 1) 
-                        delay = int.Parse(h[1]);
-                    TimerList.Add(new ChatTimerType(h[0], delay));
+                    if(tokens.Length > 1) 
+                        delay = int.Parse(tokens[1]);
+                    TimerList.Add(new ChatTimerType(tokens[0], delay));
                 }
             }
         }

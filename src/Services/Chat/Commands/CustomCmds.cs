@@ -190,7 +190,7 @@ namespace AllaVia.Services.Chat.Commands
             Program.PrintToConsole(false, ">> Reloaded Custom Commands");
         }
 
-        public static string HoursWatching(double span)
+        public static string FormatWatching(double span)
         {
             return $"{span:0.00}";
         }
@@ -221,11 +221,11 @@ namespace AllaVia.Services.Chat.Commands
                     if (text.Contains("%watching:"))
                     {
                         var ts = TimeSpan.FromSeconds(Chat.Commands.PointSystem.Base.GetPlayer(user).GetTimeSpent());
-                        Common.ReplaceString(ref text, "%watching:days%", HoursWatching(ts.TotalDays));
-                        Common.ReplaceString(ref text, "%watching:hours%", HoursWatching(ts.TotalHours));
-                        Common.ReplaceString(ref text, "%watching:minutes%", HoursWatching(ts.TotalMinutes));
-                        Common.ReplaceString(ref text, "%watching:seconds%", HoursWatching(ts.TotalSeconds));
-                        Common.ReplaceString(ref text, "%watching:milliseconds%", HoursWatching(ts.TotalMilliseconds));
+                        Common.ReplaceString(ref text, "%watching:days%", FormatWatching(ts.TotalDays));
+                        Common.ReplaceString(ref text, "%watching:hours%", FormatWatching(ts.TotalHours));
+                        Common.ReplaceString(ref text, "%watching:minutes%", FormatWatching(ts.TotalMinutes));
+                        Common.ReplaceString(ref text, "%watching:seconds%", FormatWatching(ts.TotalSeconds));
+                        Common.ReplaceString(ref text, "%watching:milliseconds%", FormatWatching(ts.TotalMilliseconds));
                     }
 
                     Common.ReplaceString(ref text, "%target%", token1);

@@ -9,10 +9,10 @@ namespace AllaVia.Services.Chat.Commands
     class LinkRestrictions
     {
         static public List<string> m_Whitelist;
-        static bool m_IsWhitelist = false;
+        static bool m_HasReadWhitelist = false;
         public static void ReloadWhitelist()
         {
-            m_IsWhitelist = false;
+            m_HasReadWhitelist = false;
             if (m_Whitelist == null)
                 m_Whitelist = new List<string>();
             m_Whitelist.Clear();
@@ -21,9 +21,9 @@ namespace AllaVia.Services.Chat.Commands
 
         private static void LoadWhitelist()
         {
-            if (m_IsWhitelist)
+            if (m_HasReadWhitelist)
                 return;
-            m_IsWhitelist = true;
+            m_HasReadWhitelist = true;
 
             string message = "twitch.tv\n" +
                 "clips.twitch.tv\n";

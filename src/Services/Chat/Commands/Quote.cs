@@ -143,8 +143,7 @@ namespace AllaVia.Services.Chat.Commands
 
         static string GetQuoteText(int id)
         {
-            int num = id + 1;
-            return "[#" + num + "] " + Quotes[id];
+            return "[#" + (id + 1) + "] " + Quotes[id];
         }
 
         static void RemoveQuote(string quote)

@@ -74,10 +74,10 @@ namespace AllaVia.Services.Chat.Commands
             }
         }
 
-        public static void AddNew(string command, string response, string helpmsg)
+        public static void AddNew(string command, string response, string sound)
         {
 
-            List.Add(new CustomResponses(command, response, helpmsg));
+            List.Add(new CustomResponses(command, response, sound));
             SaveToFile();
         }
 

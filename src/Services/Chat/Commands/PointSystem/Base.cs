@@ -442,7 +442,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             {
                 RemovePoints(client, amount);
                 int winrate = Math.Random(0, 100);
-                int wint = 0;
+                int winnings = 0;
                 string message = "";
                 string[] Res = { "Pog", "Pog", "Pog" };
                 string[] SlotMachineEmotes = Config.Read("Pog;LUL;Kappa", "SlotEmotes", "PointSystem").Split(';');
@@ -451,9 +451,9 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                 if (winrate <= Config.Read(10, "SlotChance", "PointSystem"))
                 {
                     Res[0] = Res[1] = Res[2] = slotEmotes[Math.Random(0, slotEmotes.Count - 1)];
-                    wint = amount * Math.Random(Config.Read(3, "SlotChanceMin", "PointSystem"), Config.Read(10, "SlotChanceMax", "PointSystem"));
+                    winnings = amount * Math.Random(Config.Read(3, "SlotChanceMin", "PointSystem"), Config.Read(10, "SlotChanceMax", "PointSystem"));
                     message = Config.Read("%user% waged %amount% of %points% and won a hefty price of %amount_win%!! Pog", "SlotResponse_Win", "PointSystem");
-                    GivePoints(client, wint);
+                    GivePoints(client, winnings);
                 }
                 else
                 {
@@ -472,7 +472,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                 Utils.Common.ReplaceString(ref message, "%slots_emote%", SlotRes);
                 Utils.Common.ReplaceString(ref message, "%user%", client.GetDisplayname());
                 Utils.Common.ReplaceString(ref message, "%amount%", amount.ToString());
-                Utils.Common.ReplaceString(ref message, "%amount_win%", wint.ToString());
+                Utils.Common.ReplaceString(ref message, "%amount_win%", winnings.ToString());
                 Program.Bot.SendChatMessage(message);
             }
             catch (Exception ex)
@@ -554,13 +554,13 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                 return;
             }
 
-            if (duel.accepted >= Duel.DuelState.State_Accepted)
+            if (duel.state >= Duel.DuelState.State_Accepted)
             {
                 Program.Bot.SendChatMessage(client.GetDisplayname() + ", you have already accepted the duel.");
                 return;
             }
 
-            duel.accepted = Duel.DuelState.State_Accepted;
+            duel.state = Duel.DuelState.State_Accepted;
             Program.Bot.SendChatMessage(duel.user + ", " + duel.target + " has accepted your duel offer.");
         }
 
@@ -681,14 +681,14 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
                         {
                             var duel = DuelList[i];
                             TimeSpan ts = DateTime.Now - duel.time;
-                            if (ts.TotalSeconds > Config.Read(20, "DuelWaitTimer", "PointSystem") && duel.accepted < Duel.DuelState.State_Accepted) // time has passed and user has not accepted
+                            if (ts.TotalSeconds > Config.Read(20, "DuelWaitTimer", "PointSystem") && duel.state < Duel.DuelState.State_Accepted) // time has passed and user has not accepted
                             {
                                 Program.Bot.SendChatMessage(duel.target + " failed to accept " + duel.user + " duel challenge.");
                                 DuelList.RemoveAt(i--);
                             }
-                            else if (duel.accepted == Duel.DuelState.State_Accepted) // else if user accepted, put him in duel state!
+                            else if (duel.state == Duel.DuelState.State_Accepted) // else if user accepted, put him in duel state!
                             {
-                                duel.accepted = Duel.DuelState.State_Duel;
+                                duel.state = Duel.DuelState.State_Duel;
                                 var duelThread = new Thread(() => Thread_DuelFight(duel));
                                 duelThread.Start();
                             }

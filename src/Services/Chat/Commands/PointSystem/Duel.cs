@@ -11,7 +11,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
         public string user;
         public string target;
         public int points;
-        public DuelState accepted;
+        public DuelState state;
         public DateTime time;
         public enum DuelState
         {
@@ -24,7 +24,7 @@ namespace AllaVia.Services.Chat.Commands.PointSystem
             this.user = user;
             this.target = target;
             this.points = points;
-            accepted = DuelState.State_NotAccepted;
+            state = DuelState.State_NotAccepted;
             this.time = DateTime.Now;
         }
     }
