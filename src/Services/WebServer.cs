@@ -356,7 +356,7 @@ namespace AllaVia.Services
             img = Config.Read("assets/alert/example.webp", $"Default_Alert_{alert}_Img", "WebServer");
             snd = Config.Read("", $"Default_Alert_{alert}_Snd", "WebServer");
             int con_vol = Config.Read(80, $"Default_Alert_{alert}_Volume", "WebServer");
-            snd_vol = (float)(((float)con_vol) / 100f);
+            snd_vol = con_vol / 100f;
             alert_time = Config.Read(2.5f, $"Default_Alert_{alert}_Time", "WebServer");
             output = Config.Read(GrabDefaultAlertMessage(alert, false), $"Default_Alert_{alert}_Text", "WebServer");
             output_gifted = Config.Read(GrabDefaultAlertMessage(alert, true), $"Default_Alert_{alert}_TextGift", "WebServer");
@@ -900,13 +900,13 @@ namespace AllaVia.Services
         {
             output = "";
 
-            foreach (string i in args)
+            foreach (string arg in args)
             {
-                string data = i;
-                string ret = find + "=";
-                if (data.StartsWith(ret))
+                string data = arg;
+                string prefix = find + "=";
+                if (data.StartsWith(prefix))
                 {
-                    Common.ReplaceString(ref data, ret, "");
+                    Common.ReplaceString(ref data, prefix, "");
                     output = data;
                     break;
                 }
@@ -917,13 +917,13 @@ namespace AllaVia.Services
         {
             output = "";
 
-            foreach (string i in args)
+            foreach (string arg in args)
             {
-                string data = i;
-                string ret = find + "=";
-                if (data.StartsWith(ret))
+                string data = arg;
+                string prefix = find + "=";
+                if (data.StartsWith(prefix))
                 {
-                    Common.ReplaceString(ref data, ret, "");
+                    Common.ReplaceString(ref data, prefix, "");
                     output = data;
                     return true;
                 }
@@ -1121,9 +1121,9 @@ namespace AllaVia.Services
             return HttpStatusCode.NotFound;
         }
 
-        public static void GetErrorCode(HttpStatusCode statusCode, out int num, out string title, out string desc)
+        public static void GetErrorCode(HttpStatusCode statusCode, out int code, out string title, out string desc)
         {
-            num = (int)statusCode;
+            code = (int)statusCode;
             title = "";
             desc = "";
             switch (statusCode)
@@ -1464,12 +1464,10 @@ namespace AllaVia.Services
                             bool username_exist = false;
                             bool password_match = false;
 
-                            string c_login_username;
-                            WebServer.GetPostInformation(RawInfo, "username", out c_login_username);
-                            string login_username = c_login_username;
-                            string c_login_password;
-                            WebServer.GetPostInformation(RawInfo, "password", out c_login_password);
-                            string login_password = c_login_password;
+                            string login_username;
+                            WebServer.GetPostInformation(RawInfo, "username", out login_username);
+                            string login_password;
+                            WebServer.GetPostInformation(RawInfo, "password", out login_password);
 
 
                             var loginsearch = GetUser(login_username);
@@ -1494,8 +1492,8 @@ namespace AllaVia.Services
                                 sessionCookie.HttpOnly = true;
                                 AppendCookie(resp, sessionCookie);
 
-                                WebServer.GetPostInformation(sep, "redirect", out c_login_username);
-                                string redirectto = c_login_username;
+                                string redirectto;
+                                WebServer.GetPostInformation(sep, "redirect", out redirectto);
 
                                 Common.ReplaceString(ref redirectto, "/cp/", "");
                                 if (redirectto.Equals(""))
@@ -1527,8 +1525,7 @@ namespace AllaVia.Services
                     if (logged_in)
                     {
                         // We are already logged in, so lets redirect ourselves if available
-                        string c_login_username; WebServer.GetPostInformation(sep, "redirect", out c_login_username);
-                        string redirectto = c_login_username;
+                        string redirectto; WebServer.GetPostInformation(sep, "redirect", out redirectto);
 
                         Common.ReplaceString(ref redirectto, "/cp/", "");
                         if (redirectto.Equals(""))
@@ -1815,11 +1812,11 @@ namespace AllaVia.Services
                         );
 
                     Navigation.ReadInformation(ref serverInfo, req, resp, Post_Response);
-                    int num;
+                    int code;
                     string title;
                     string desc;
-                    WebServer.GetErrorCode((HttpStatusCode)resp.StatusCode, out num, out title, out desc);
-                    Common.ReplaceString(ref serverInfo, "%err_code%", $"{num}");
+                    WebServer.GetErrorCode((HttpStatusCode)resp.StatusCode, out code, out title, out desc);
+                    Common.ReplaceString(ref serverInfo, "%err_code%", $"{code}");
                     Common.ReplaceString(ref serverInfo, "%err_code_txt%", title ?? "");
                     Common.ReplaceString(ref serverInfo, "%err_code_desc%", desc ?? "");
                 }

@@ -20,15 +20,15 @@ namespace AllaVia.Services.WebService
             int current_nav = 0;
 
             //Grab ID and nav from Url
-            string[] value = post.Split('&');
+            string[] post_array = post.Split('&');
 
-            WebServer.GetPostInformation(value, "id", out string id);
-            if (!id.Equals(""))
+            WebServer.GetPostInformation(post_array, "id", out string result);
+            if (!result.Equals(""))
             {
                 int temp_index = -1;
                 try
                 {
-                    temp_index = int.Parse(id);
+                    temp_index = int.Parse(result);
                 }
                 catch { }
 
@@ -37,13 +37,13 @@ namespace AllaVia.Services.WebService
             }
 
             //Get Nav
-            WebServer.GetPostInformation(value, "navid", out id);
-            if (!id.Equals(""))
+            WebServer.GetPostInformation(post_array, "navid", out result);
+            if (!result.Equals(""))
             {
                 int temp_index = -1;
                 try
                 {
-                    temp_index = int.Parse(id);
+                    temp_index = int.Parse(result);
                 }
                 catch { }
 
@@ -67,18 +67,18 @@ namespace AllaVia.Services.WebService
                     //Sequenced Values
                     LoggedInUser user_c = users[i];
 
-                    //launch browser, add list of names, and hierarchy
-                    string manager = "<form method=\"post\" action=\"accounts_edit.shtml\">" + $"<input type=\"text\" name=\"item\" value=\"{i}\" style=\"block-size: 0;visibility: hidden;position: absolute;z-index: -5;\" >" + "<input type=\"submit\" class=\"button primary icon solid fa-pen small\" value=\"Edit\" class=\"primary\" /> <input type=\"submit\" name=\"type\" class=\"button primary icon solid fa-pen small\" value=\"Delete\" /></form>";
+                    //Edit and Delete buttons
+                    string editForm = "<form method=\"post\" action=\"accounts_edit.shtml\">" + $"<input type=\"text\" name=\"item\" value=\"{i}\" style=\"block-size: 0;visibility: hidden;position: absolute;z-index: -5;\" >" + "<input type=\"submit\" class=\"button primary icon solid fa-pen small\" value=\"Edit\" class=\"primary\" /> <input type=\"submit\" name=\"type\" class=\"button primary icon solid fa-pen small\" value=\"Delete\" /></form>";
 
-                    data += $"<tr><td style=\"width: 30%\">{user_c.DisplayName}</td><td style=\"width: 20%\">{user_c.Type}</td><td>{manager}</td></tr>";
+                    data += $"<tr><td style=\"width: 30%\">{user_c.DisplayName}</td><td style=\"width: 20%\">{user_c.Type}</td><td>{editForm}</td></tr>";
                 }
 
-                //Replace the Agent List
+                //Replace the Account List
                 Common.ReplaceString(ref utfString, "%users%", data);
             }
             catch
             {
-                //Error with getting agents
+                //Error with getting accounts
                 Common.ReplaceString(ref utfString, "%users%", "");
             }
 
@@ -92,10 +92,10 @@ namespace AllaVia.Services.WebService
 
                 //Get Current Selection
                 int user_index = 0;
-                WebServer.GetPostInformation(value, "item", out id);
+                WebServer.GetPostInformation(post_array, "item", out result);
                 try
                 {
-                    user_index = int.Parse(id);
+                    user_index = int.Parse(result);
                 }
                 catch //returned post wasnt a valid form? probably changed the page or something. 
                 {
@@ -105,8 +105,8 @@ namespace AllaVia.Services.WebService
                 //Delete User
                 try
                 {
-                    WebServer.GetPostInformation(value, "type", out id);
-                    if (id.Equals("Delete"))
+                    WebServer.GetPostInformation(post_array, "type", out result);
+                    if (result.Equals("Delete"))
                     {
                         AuditLog.Write(user.username, "Accounts", $"Deleted account \"<b>{users[user_index].username}</b>\"");
 
@@ -240,24 +240,24 @@ namespace AllaVia.Services.WebService
                 //Create or Edit User
                 try
                 {
-                    if (WebServer.GrabPostInformation(value, "AccountID", out var account))
+                    if (WebServer.GrabPostInformation(post_array, "AccountID", out var account))
                     {
                         int user_id_edit = int.Parse(account);
 
-                        WebServer.GetPostInformation(value, "username", out account);
+                        WebServer.GetPostInformation(post_array, "username", out account);
                         WebServer.FixOutputStrings(ref account);
                         string username = account;
 
-                        WebServer.GetPostInformation(value, "password", out account);
+                        WebServer.GetPostInformation(post_array, "password", out account);
                         WebServer.FixOutputStrings(ref account);
                         string password = account;
 
-                        WebServer.GetPostInformation(value, "displayname", out account);
+                        WebServer.GetPostInformation(post_array, "displayname", out account);
                         WebServer.FixOutputStrings(ref account);
                         string displayname = account;
 
                         WebServer.UserType usertype = WebServer.UserType.None;
-                        WebServer.GetPostInformation(value, "usertype", out account);
+                        WebServer.GetPostInformation(post_array, "usertype", out account);
                         try
                         {
                             usertype = (WebServer.UserType)int.Parse(account);

@@ -85,7 +85,7 @@ namespace AllaVia.Services.WebService
         }
 
         /// <summary>
-        /// Saves the log, but doesnt catch the error, assumes file problem.
+        /// Saves the log; a file problem is printed to the console.
         /// </summary>
         public static void SaveSafe()
         {
@@ -207,16 +207,16 @@ namespace AllaVia.Services.WebService
             List<LogData> log_list = _LogData;
 
             //Grab ID and nav from Url
-            string[] value = post.Split('&');
+            string[] post_array = post.Split('&');
 
             //Get Nav
-            GetPostInformation(value, "navid", out string id);
-            if (!id.Equals(""))
+            GetPostInformation(post_array, "navid", out string result);
+            if (!result.Equals(""))
             {
                 int temp_index = -1;
                 try
                 {
-                    temp_index = int.Parse(id);
+                    temp_index = int.Parse(result);
                 }
                 catch { }
 

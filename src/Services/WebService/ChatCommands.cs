@@ -25,8 +25,7 @@ namespace AllaVia.Services.WebService
             }
             catch
             {
-                string html_content = "";
-                Common.ReplaceString(ref utfString, "%chat_commands%", html_content);
+                Common.ReplaceString(ref utfString, "%chat_commands%", "");
             }
             
         }

@@ -16,22 +16,22 @@ namespace AllaVia.Services.WebService
             string output;
 
             WebServer.GetPostInformation(postItems, "item", out output);
-            int invalue = -1;
+            int timerIndex = -1;
             try
             {
-                invalue = int.Parse(output);
+                timerIndex = int.Parse(output);
             }
             catch { }
 
-            List<ChatTimerType> timies = ChatTimer.TimerList;
+            List<ChatTimerType> timerList = ChatTimer.TimerList;
 
             try
             {
                 WebServer.GetPostInformation(postItems, "type", out output);
                 if (output.Equals("Delete"))
                 {
-                    AuditLog.Write(user.username, "Chat Timers", "Deleted chat timer \"" + timies[invalue].text + "\"");
-                    ChatTimer.Remove(invalue);
+                    AuditLog.Write(user.username, "Chat Timers", "Deleted chat timer \"" + timerList[timerIndex].text + "\"");
+                    ChatTimer.Remove(timerIndex);
 
                     resp.AddHeader("refresh", "0.1; URL=chattimers.shtml");
                 }
@@ -40,7 +40,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                Common.ReplaceString(ref utfString, "%timers_edit_id_msg%", timies[invalue].text);
+                Common.ReplaceString(ref utfString, "%timers_edit_id_msg%", timerList[timerIndex].text);
             }
             catch
             {
@@ -49,7 +49,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                Common.ReplaceString(ref utfString, "%timers_edit_id_delay%", timies[invalue].delay.ToString());
+                Common.ReplaceString(ref utfString, "%timers_edit_id_delay%", timerList[timerIndex].delay.ToString());
             }
             catch
             {
@@ -58,7 +58,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                string HTMLStr = string.Format(@"<input type=""text"" name=""timerid"" value=""{0}"" style=""block-size: 0;visibility: hidden;position: absolute;z-index: -5;"" >", invalue);
+                string HTMLStr = string.Format(@"<input type=""text"" name=""timerid"" value=""{0}"" style=""block-size: 0;visibility: hidden;position: absolute;z-index: -5;"" >", timerIndex);
                 Common.ReplaceString(ref utfString, "%timers_edit_id_form%", HTMLStr);
             }
             catch
@@ -66,7 +66,7 @@ namespace AllaVia.Services.WebService
                 Common.ReplaceString(ref utfString, "%timers_edit_id_form%", "");
             }
 
-            Common.ReplaceString(ref utfString, "%timers_edit_id%", invalue > -1 ? "Modifying the Chat Timer" : "Create new Chat Timer");
+            Common.ReplaceString(ref utfString, "%timers_edit_id%", timerIndex > -1 ? "Modifying the Chat Timer" : "Create new Chat Timer");
         }
 
         public static void ReadInformation(ref string utfString, string[] urlfragments, bool validCookie, HttpListenerRequest req, HttpListenerResponse resp, string post, WebServer.LoggedInUser user)
@@ -86,10 +86,10 @@ namespace AllaVia.Services.WebService
             }
             catch { }
 
-            List<ChatTimerType> temerList = ChatTimer.TimerList;
+            List<ChatTimerType> timerList = ChatTimer.TimerList;
 
-            int invalue = 0;
-            int invalue2 = 0; // Pagination navigation
+            int navStart = 0;
+            int navSelect = 0; // Pagination navigation
 
             string[] postItems = post.Split('&');
             string strValue;
@@ -105,7 +105,7 @@ namespace AllaVia.Services.WebService
 
                 if(temp > 0)
                 {
-                    invalue = temp;
+                    navStart = temp;
                 }
             }
 
@@ -122,20 +122,20 @@ namespace AllaVia.Services.WebService
 
                 if (temp > 0)
                 {
-                    invalue2 = temp;
+                    navSelect = temp;
                 }
             }
 
             // Read current page of timers
-            string customArray = "";
-            int listCount = temerList.Count;
+            string tableRows = "";
+            int listCount = timerList.Count;
             try
             {
-                for (int i = invalue; i < invalue + 10; i++)
+                for (int i = navStart; i < navStart + 10; i++)
                 {
                     if (i >= listCount) { break; }
 
-                    ChatTimerType data = temerList[i];
+                    ChatTimerType data = timerList[i];
 
                     string delayString = "";
                     if (data.delay < 60)
@@ -174,11 +174,11 @@ namespace AllaVia.Services.WebService
                                         @"<input type=""submit"" class=""button primary icon solid fa-pen small"" value=""Edit"" /> " +
                                         @"<input type=""submit"" name=""type"" class=""button primary icon solid fa-pen small"" value=""Delete"" /></form>";
 
-                    customArray += @"<tr><td style=""width: 70%"">Delay: <b>" + delayString + @"</b></br>" +
+                    tableRows += @"<tr><td style=""width: 70%"">Delay: <b>" + delayString + @"</b></br>" +
                         @"<blockquote style=""font-size: small;"">" + data.text + @"</blockquote></td>" +
                         @"<td>" + editString + @"</td></tr>";
                 } // End of for loop
-                Common.ReplaceString(ref utfString, "%timers%", customArray);
+                Common.ReplaceString(ref utfString, "%timers%", tableRows);
             }
             catch
             {
@@ -186,7 +186,7 @@ namespace AllaVia.Services.WebService
             }
 
             // List pagination
-            Common.DisplayList(ref utfString, "chattimers.shtml", "%timers_pagenav%", invalue2, listCount);
+            Common.DisplayList(ref utfString, "chattimers.shtml", "%timers_pagenav%", navSelect, listCount);
 
             if (req.HttpMethod == "POST") // Specific actions
             {
@@ -199,7 +199,7 @@ namespace AllaVia.Services.WebService
                         WebServer.GetPostInformation(postItems, "msg", out strValue);
                         if (strValue.Equals("")) { strValue = "Example Message"; }
                         WebServer.FixOutputStrings(ref strValue);
-                        string vMSG = strValue;
+                        string message = strValue;
 
                         WebServer.GetPostInformation(postItems, "delay", out strValue);
                         if (strValue.Equals("")) { strValue = "100"; }
@@ -208,11 +208,11 @@ namespace AllaVia.Services.WebService
 
                         if (timerID == -1)
                         {
-                            ChatTimer.AddNew(vMSG, delayValue, user.username);
+                            ChatTimer.AddNew(message, delayValue, user.username);
                         }
                         else
                         {
-                            ChatTimer.Modify(timerID, vMSG, delayValue, user.username);
+                            ChatTimer.Modify(timerID, message, delayValue, user.username);
                         }
 
                         resp.AddHeader("refresh", "0.1; URL=chattimers.shtml");

@@ -224,7 +224,7 @@ namespace AllaVia.Services.WebService
             {
                 if (WebServer.GrabPostInformation(postItems, "item", out strValue))
                 {
-                    int invalue = int.Parse(strValue);
+                    int itemIndex = int.Parse(strValue);
 
                     if (WebServer.GrabPostInformation(postItems, "quote", out strValue))
                     {
@@ -232,13 +232,13 @@ namespace AllaVia.Services.WebService
                         WebServer.FixOutputStrings(ref msg);
 
                         // Add new quote
-                        if (invalue == -1)
+                        if (itemIndex == -1)
                         {
                             Quote.AddNewQuote(msg, true, user.username, true);
                         }
                         else
                         {
-                            Quote.ModifyQuote(invalue, msg, user.username);
+                            Quote.ModifyQuote(itemIndex, msg, user.username);
                         }
                     }
                 }
@@ -262,7 +262,7 @@ namespace AllaVia.Services.WebService
                 string strValue;
                 if (WebServer.GrabPostInformation(postItems, "item", out strValue))
                 {
-                    int invalue = int.Parse(strValue);
+                    int itemIndex = int.Parse(strValue);
 
                     WebServer.GetPostInformation(postItems, "command", out strValue);
                     string command = strValue;
@@ -277,13 +277,13 @@ namespace AllaVia.Services.WebService
                     WebServer.FixOutputStrings(ref msg);
 
                     // Add new command
-                    if (invalue == -1)
+                    if (itemIndex == -1)
                     {
                         CustomCmds.AddNew(command, msg, help, user.username);
                     }
                     else
                     {
-                        CustomCmds.Modify(invalue, command, msg, help, user.username);
+                        CustomCmds.Modify(itemIndex, command, msg, help, user.username);
                     }
                 }
             }
@@ -299,8 +299,8 @@ namespace AllaVia.Services.WebService
 
             List<string> quotesList = Quote.GetQuotes();
 
-            int invalue = 0;
-            int invalue2 = 0; // Pagination navigation
+            int navStart = 0;
+            int navSelect = 0; // Pagination navigation
 
             string[] postItems = post.Split('&');
             WebServer.GetPostInformation(postItems, "id", out string strValue);
@@ -315,7 +315,7 @@ namespace AllaVia.Services.WebService
 
                 if (temp > 0)
                 {
-                    invalue = temp;
+                    navStart = temp;
                 }
             }
 
@@ -332,7 +332,7 @@ namespace AllaVia.Services.WebService
 
                 if (temp > 0)
                 {
-                    invalue2 = temp;
+                    navSelect = temp;
                 }
             }
 
@@ -341,7 +341,7 @@ namespace AllaVia.Services.WebService
             int listCount = quotesList.Count;
             try
             {
-                for (int i = invalue; i < invalue + 10; i++)
+                for (int i = navStart; i < navStart + 10; i++)
                 {
                     if (i >= listCount) { break; }
 
@@ -362,7 +362,7 @@ namespace AllaVia.Services.WebService
             }
 
             // List pagination
-            Common.DisplayList(ref utfString, "quotes.shtml", "%quotes_pagenav%", invalue2, listCount);
+            Common.DisplayList(ref utfString, "quotes.shtml", "%quotes_pagenav%", navSelect, listCount);
 
             try
             {
@@ -462,9 +462,9 @@ namespace AllaVia.Services.WebService
             List<CustomCmds.CustomVariable> commandList = CustomCmds.List;
             List<ResponseCommands.CustomResponses> responseList = ResponseCommands.List;
 
-            int invalue = -1; // Current editted value
-            int invalue2 = 0; // Current command navigation
-            int invalue3 = 0; // Pagination navigation
+            int editIndex = -1; // Current editted value
+            int navStart = 0; // Current command navigation
+            int navSelect = 0; // Pagination navigation
 
             string[] postItems = post.Split('&');
             WebServer.GetPostInformation(postItems, "id", out string strValue);
@@ -479,7 +479,7 @@ namespace AllaVia.Services.WebService
 
                 if (temp > 0)
                 {
-                    invalue2 = temp;
+                    navStart = temp;
                 }
             }
 
@@ -496,7 +496,7 @@ namespace AllaVia.Services.WebService
 
                 if (temp > 0)
                 {
-                    invalue3 = temp;
+                    navSelect = temp;
                 }
             }
 
@@ -505,19 +505,19 @@ namespace AllaVia.Services.WebService
             int listCount = commandList.Count;
             try
             {
-                for (int i = invalue2; i < invalue2 + 10; i++)
+                for (int i = navStart; i < navStart + 10; i++)
                 {
                     if (i >= listCount) { break; }
 
-                    CustomCmds.CustomVariable dataArray = commandList[i];
+                    CustomCmds.CustomVariable customCommand = commandList[i];
 
                     string actionString = @"<form method=""post"" action=""commands_edit.shtml"" style=""margin:unset;"">" +
                                         string.Format(@"<input type=""text"" name=""item"" value=""{0}"" style=""block-size: 0;visibility: hidden;position: absolute;z-index: -5;"" >", i) +
                                         @"<input type=""submit"" class=""button primary icon solid fa-pen small"" value=""Edit"" /> " +
                                         @"<input type=""submit"" name=""type"" class=""button primary icon solid fa-pen small"" value=""Delete"" /></form>";
 
-                    customArray += @"<tr><td style=""width: 70%"">!" + dataArray.command + @"</br>" +
-                        @"<blockquote style=""font-size: small;"">" + dataArray.help + @"</blockquote></td>" +
+                    customArray += @"<tr><td style=""width: 70%"">!" + customCommand.command + @"</br>" +
+                        @"<blockquote style=""font-size: small;"">" + customCommand.help + @"</blockquote></td>" +
                         @"<td>" + actionString + @"</td></tr>";
                 } // End of for loop
                 Common.ReplaceString(ref utfString, "%commands%", customArray);
@@ -528,7 +528,7 @@ namespace AllaVia.Services.WebService
             }
 
             // List pagination
-            Common.DisplayList(ref utfString, "commands.shtml", "%commands_pagenav%", invalue3, listCount);
+            Common.DisplayList(ref utfString, "commands.shtml", "%commands_pagenav%", navSelect, listCount);
 
             if (req.HttpMethod == "POST") // Specific actions
             {
@@ -537,24 +537,23 @@ namespace AllaVia.Services.WebService
                     WebServer.GetPostInformation(postItems, "item", out strValue);
                     try
                     {
-                        invalue = int.Parse(strValue);
+                        editIndex = int.Parse(strValue);
                     } 
                     catch
                     {
-                        invalue = -1;
+                        editIndex = -1;
                     }
 
                     // Check if we need to do a specific function (Verify current login)
                     try
                     {
                         WebServer.GetPostInformation(postItems, "type", out strValue);
-                        bool deleteFlag = strValue.Equals("Delete");
 
                         // Deletion
-                        if (deleteFlag)
+                        if (strValue.Equals("Delete"))
                         {
-                            AuditLog.Write(user.username, "Chat Commands", "Deleted Chat Command \"" + commandList[invalue].command + "\"");
-                            CustomCmds.Remove(invalue);
+                            AuditLog.Write(user.username, "Chat Commands", "Deleted Chat Command \"" + commandList[editIndex].command + "\"");
+                            CustomCmds.Remove(editIndex);
 
                             resp.AddHeader("refresh", "0.1; URL=commands.shtml");
                         }
@@ -567,11 +566,11 @@ namespace AllaVia.Services.WebService
                     WebServer.GetPostInformation(postItems, "item", out strValue);
                     try
                     {
-                        invalue = int.Parse(strValue);
+                        editIndex = int.Parse(strValue);
                     }
                     catch
                     {
-                        invalue = -1;
+                        editIndex = -1;
                     }
 
                     // Check if we need to do a specific function (Verify current login)
@@ -582,8 +581,8 @@ namespace AllaVia.Services.WebService
                         // Deletion
                         if (strValue.Equals("Delete"))
                         {
-                            AuditLog.Write(user.username, "Chat Response", "Deleted Chat Response \"" + responseList[invalue].command + "\"");
-                            ResponseCommands.Remove(invalue);
+                            AuditLog.Write(user.username, "Chat Response", "Deleted Chat Response \"" + responseList[editIndex].command + "\"");
+                            ResponseCommands.Remove(editIndex);
 
                             resp.AddHeader("refresh", "0.1; URL=commands.shtml#chat_resp");
                         }
@@ -602,7 +601,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                string id_text = @"Modifying the Command ID " + commandList[invalue].command;
+                string id_text = @"Modifying the Command ID " + commandList[editIndex].command;
                 Common.ReplaceString(ref utfString, "%command_edit_id%", id_text);
             }
             catch
@@ -612,7 +611,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                Common.ReplaceString(ref utfString, "%command_edit_id_command%", commandList[invalue].command);
+                Common.ReplaceString(ref utfString, "%command_edit_id_command%", commandList[editIndex].command);
             }
             catch
             {
@@ -621,7 +620,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                Common.ReplaceString(ref utfString, "%command_edit_id_help%", commandList[invalue].help);
+                Common.ReplaceString(ref utfString, "%command_edit_id_help%", commandList[editIndex].help);
             }
             catch
             {
@@ -630,7 +629,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                Common.ReplaceString(ref utfString, "%command_edit_id_response%", commandList[invalue].response);
+                Common.ReplaceString(ref utfString, "%command_edit_id_response%", commandList[editIndex].response);
             }
             catch
             {
@@ -639,7 +638,7 @@ namespace AllaVia.Services.WebService
 
             try
             {
-                string HTMLStr = string.Format(@"<input type=""text"" name=""item"" value=""{0}"" style=""block-size: 0;visibility: hidden;position: absolute;z-index: -5;"" >", invalue);
+                string HTMLStr = string.Format(@"<input type=""text"" name=""item"" value=""{0}"" style=""block-size: 0;visibility: hidden;position: absolute;z-index: -5;"" >", editIndex);
                 Common.ReplaceString(ref utfString, "%command_edit_id_form%", HTMLStr);
             }
             catch
@@ -705,8 +704,8 @@ namespace AllaVia.Services.WebService
                         Common.ReplaceString(ref utfString, "%discord_avatar%", discordpath);
                     }
 
-                    bool boolValue = user.GetUserData("DiscordIDEnabled").Value.Equals("on");
-                    Common.ReplaceString(ref utfString, "%user_data_discord_enabled%", boolValue ? "checked" : "");
+                    bool discordEnabled = user.GetUserData("DiscordIDEnabled").Value.Equals("on");
+                    Common.ReplaceString(ref utfString, "%user_data_discord_enabled%", discordEnabled ? "checked" : "");
 
                     string checkString = @"images/avatars/" + user.username.ToLower() + @".png";
                     if (!System.IO.File.Exists(FileSystem.GetBaseRoot() + "Web/" + checkString))

@@ -79,8 +79,7 @@ namespace AllaVia.Services.WebService
 
 				content += DivStart(true) + ButtonItem("discord.shtml", "Go Back") + DivEnd() + DivStart(true) + DivEnd();
 
-				Pages currentPageType = GetPageEnum(currentPage);
-				switch (currentPageType)
+				switch (GetPageEnum(currentPage))
 				{
 					case Pages.Page_Setup:
 						{
@@ -164,10 +163,10 @@ namespace AllaVia.Services.WebService
 
 								string templateStr = "<table><thead><tr><th>Input</th><th>Role</th><th>Action</th></tr></thead><tbody>%table_body%</tbody></table>";
 
-								var getArray = DiscordCommands.AvailableRolesList;
+								var rolesList = DiscordCommands.AvailableRolesList;
 								string displayContent = "";
 
-								int itemCount = getArray.Count;
+								int itemCount = rolesList.Count;
 								try
 								{
 									for (int i = navStart; i < navStart + 10; i++)
@@ -175,13 +174,13 @@ namespace AllaVia.Services.WebService
 										if (i >= itemCount)
 											break;
 
-										var item = getArray[i];
-										string email = String.Format("<form method=\"post\" action=\"{0}?page={1}?edit={2}\">", "discord.shtml", currentPage, i) +
+										var item = rolesList[i];
+										string editForm = String.Format("<form method=\"post\" action=\"{0}?page={1}?edit={2}\">", "discord.shtml", currentPage, i) +
 													   "<input type=\"submit\" class=\"button primary icon solid fa-pen small\" value=\"Edit\" class=\"primary\" /> " +
 													   "<input type=\"submit\" name=\"type\" class=\"button primary icon solid fa-pen small\" value=\"Delete\" />" +
 													   "</form>";
 
-										displayContent += "<tr><td>" + item.Input + "</td><td>" + item.Role + "</td><td>" + email + "</td></tr>";
+										displayContent += "<tr><td>" + item.Input + "</td><td>" + item.Role + "</td><td>" + editForm + "</td></tr>";
 									}
 
 									Common.ReplaceString(ref templateStr, "%table_body%", displayContent);
@@ -208,10 +207,10 @@ namespace AllaVia.Services.WebService
 							{
 								string templateStr = "<table><thead><tr><th>Command</th><th>Help</th><th>Required Role</th></tr></thead><tbody>%table_body%</tbody></table>";
 
-								var getArray = DiscordCommands.AvailableChatCommands;
+								var commandsList = DiscordCommands.AvailableChatCommands;
 								string displayContent = "";
 
-								int itemCount = getArray.Count;
+								int itemCount = commandsList.Count;
 								try
 								{
 									for (int i = navStart; i < navStart + 10; i++)
@@ -219,7 +218,7 @@ namespace AllaVia.Services.WebService
 										if (i >= itemCount)
 											break;
 
-										var item = getArray[i];
+										var item = commandsList[i];
 
 										displayContent += "<tr><td>" + item.Input + "</td><td>" + item.Role + "</td><td>" + item.Reply + "</td></tr>";
 									}

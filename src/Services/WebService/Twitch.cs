@@ -11,7 +11,7 @@ namespace AllaVia.Services.WebService
         public static void ChatReadInformation(ref string utfString, string[] urlfragments, bool validCookie, System.Net.HttpListenerRequest req, System.Net.HttpListenerResponse resp, string post, LoggedInUser user)
         {
             string item;
-            string[] value = post.Split('&');
+            string[] post_array = post.Split('&');
 
 
 
@@ -22,9 +22,9 @@ namespace AllaVia.Services.WebService
             {
                 //Update All The Bot Settings
                 string Category = "TwitchChat";
-                UpdateConfig(user, value, "NoUserDisplay", Category , "Muted Chatters");
-                UpdateConfig(user, value, "ChatTime", Category , "ChatBox Message Time");
-                UpdateConfig(user, value, "SevenTV", Category, "7TV Emote Sets");
+                UpdateConfig(user, post_array, "NoUserDisplay", Category , "Muted Chatters");
+                UpdateConfig(user, post_array, "ChatTime", Category , "ChatBox Message Time");
+                UpdateConfig(user, post_array, "SevenTV", Category, "7TV Emote Sets");
 
                 //Save To File
                 ConsoleCommandsHooks.SaveConfigFile();
@@ -66,7 +66,7 @@ namespace AllaVia.Services.WebService
         public static void ReadInformation(ref string utfString, string[] urlfragments, bool validCookie, System.Net.HttpListenerRequest req, System.Net.HttpListenerResponse resp, string post, LoggedInUser user)
         {
             string item;
-            string[] value = post.Split('&');
+            string[] post_array = post.Split('&');
 
 
 
@@ -77,12 +77,12 @@ namespace AllaVia.Services.WebService
             {
                 //Update All The Bot Settings
                 string Category = "TwitchAPI";
-                UpdateConfig(user, value, "AccessToken", Category , "Access Token");
-                UpdateConfig(user, value, "ClientId", Category , "Client ID");
-                UpdateConfig(user, value, "BotUsername", Category , "Bot Username");
-                UpdateConfig(user, value, "BotAuth", Category , "Bot Authkey");
-                UpdateConfig(user, value, "AutoConnect", Category , "Twitch Channel");
-                UpdateConfig(user, value, "Timeout", Category , "Connection Timeout");
+                UpdateConfig(user, post_array, "AccessToken", Category , "Access Token");
+                UpdateConfig(user, post_array, "ClientId", Category , "Client ID");
+                UpdateConfig(user, post_array, "BotUsername", Category , "Bot Username");
+                UpdateConfig(user, post_array, "BotAuth", Category , "Bot Authkey");
+                UpdateConfig(user, post_array, "AutoConnect", Category , "Twitch Channel");
+                UpdateConfig(user, post_array, "Timeout", Category , "Connection Timeout");
 
                 //Save To File
                 ConsoleCommandsHooks.SaveConfigFile();

@@ -59,8 +59,8 @@ namespace AllaVia.Services.WebService
             WebServer.FixOutputStrings(ref value);
 
             //Check if we have a a value first, then check for any differences, if there is one, log the change
-            string value2 = Config.Read(Variable, Category);
-            if (value2 != null && !value2.Equals(value)) {
+            string oldValue = Config.Read(Variable, Category);
+            if (oldValue != null && !oldValue.Equals(value)) {
                 AuditLog.Write(user.username, Category, "Updated the " + Name +" to: " + value);
             }
 
