@@ -36,11 +36,9 @@ namespace AllaVia.Services {
         /// "?r=5392400". Two calls therefore usually return different URLs.
         /// </summary>
         public static string GetTwitchThumbRandom() {
-            string thumb = TwitchThumbnailURL;
+            var sum = Utils.Math.Random(0, 150) + Utils.Math.Random(250, 500) + DateTime.Now.Year;
 
-            var guid = Utils.Math.Random(0, 150) + Utils.Math.Random(250, 500) + DateTime.Now.Year;
-
-            return thumb + string.Format("?r={0}{1}{2}{3}", DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Second, guid);
+            return TwitchThumbnailURL + string.Format("?r={0}{1}{2}{3}", DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Second, sum);
         }
 
         public Commands DiscordCommands { get; private set; }

@@ -115,8 +115,8 @@ namespace AllaVia.UI
 			// For each item
 			for (int i = 0; i < quotes.Count; i++)
 			{
-				int display_name = i + 1;
-				listBox_styles.Items.Add(string.Format("Quote #{0}", display_name));
+				int number = i + 1;
+				listBox_styles.Items.Add(string.Format("Quote #{0}", number));
 			}
 		}
 
@@ -148,10 +148,10 @@ namespace AllaVia.UI
 			// Get text
 			this.alert_box_title.Text = ((string)listBox_styles.SelectedItem);
 			int index = listBox_styles.SelectedIndex;
-			List<string> styles = Quote.GetQuotes();
+			List<string> quotes = Quote.GetQuotes();
 
 			// The listbox selected index matches the index in the list
-			txt_alert.Text = styles.ElementAt(index);
+			txt_alert.Text = quotes.ElementAt(index);
 		}
 
 		private void QuoteItemButtonsReset()
@@ -318,12 +318,12 @@ namespace AllaVia.UI
 			this.chat_list.Items.Clear();
 
 			// Get commands
-			List<CustomCmds.CustomVariable> command = CustomCmds.List;
+			List<CustomCmds.CustomVariable> commands = CustomCmds.List;
 
 			// For each item
-			for (int i = 0; i < command.Count; i++)
+			for (int i = 0; i < commands.Count; i++)
 			{
-				CustomCmds.CustomVariable current = command.ElementAt(i);
+				CustomCmds.CustomVariable current = commands.ElementAt(i);
 				chat_list.Items.Add("!" + current.command);
 			}
 		}

@@ -40,17 +40,17 @@ namespace AllaVia.Services.Discord
             return false;
         }
 
-        public void GetReply(string CommandID, SocketInteraction socket)
+        public void GetReply(string CommandID, SocketInteraction interaction)
         {
             foreach (var Cmd in List)
             {
                 if (Cmd.CommandID.Equals(CommandID))
                 {
-                    var asMessage = socket as SocketMessageComponent;
-                    if (asMessage != null && Cmd.CallbackV2 != null)
-                        Cmd.CallbackV2(asMessage);
+                    var component = interaction as SocketMessageComponent;
+                    if (component != null && Cmd.CallbackV2 != null)
+                        Cmd.CallbackV2(component);
                     else if (Cmd.Callback != null)
-                        Cmd.Callback(socket);
+                        Cmd.Callback(interaction);
                     return;
                 }
             }
