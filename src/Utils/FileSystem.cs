@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-#if DEBUG
-#endif
-
 namespace AllaVia.Utils
 {
   internal class FileSystem
